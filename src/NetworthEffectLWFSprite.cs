@@ -1,0 +1,6 @@
+/// <summary>
+/// Wraps the networth effect LWF animation.
+/// </summary>
+public class NetworthEffectLWFSprite : LWFSprite<NetworkEffectAnim>
+{
+}

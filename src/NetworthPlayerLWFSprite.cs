@@ -1,0 +1,6 @@
+/// <summary>
+/// Wraps the networth player LWF animation.
+/// </summary>
+public class NetworthPlayerLWFSprite : LWFSprite<NetworkPlayerAnim>
+{
+}
