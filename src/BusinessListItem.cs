@@ -271,17 +271,17 @@ public class BusinessListItem : MonoBehaviour
 		costText.text = "$" + GHTool.ShowDoubleInShortString(upgradeCost);
 		if (businessInfo.level == 0)
 		{
-			upgradeLocalizedText.SetStringID("BUY", saveOriginalText: false);
+			upgradeLocalizedText.SetStringID("BUY", needToUpdateLanguage: false);
 			upgradeLocalizedText.SetPostfix(string.Empty);
 		}
 		else if (num <= 1)
 		{
-			upgradeLocalizedText.SetStringID("UPGRADE", saveOriginalText: false);
+			upgradeLocalizedText.SetStringID("UPGRADE", needToUpdateLanguage: false);
 			upgradeLocalizedText.SetPostfix(string.Empty);
 		}
 		else
 		{
-			upgradeLocalizedText.SetStringID("UPGRADE", saveOriginalText: false);
+			upgradeLocalizedText.SetStringID("UPGRADE", needToUpdateLanguage: false);
 			upgradeLocalizedText.SetPostfix(" x" + num);
 		}
 		if (Singleton<PlayerModel>.instance.money >= upgradeCost && num > 0)

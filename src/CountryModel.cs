@@ -436,7 +436,7 @@ public class CountryModel : Singleton<CountryModel>, ISavableGlobal {
             }
             // Saves the prestige stats before the world's local save is removed and the game
             // restarts.
-            Singleton<SaveModel>.instance.Save(needToCheckLastSaveTime: false);
+            Singleton<SaveModel>.instance.Save(forceSave: true);
 
             // A paid prestige keeps the world's progress file. A normal prestige deletes it, so
             // RestartGame starts the world fresh.

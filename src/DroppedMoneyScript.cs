@@ -122,8 +122,8 @@ public class DroppedMoneyScript : Recyclable {
 		state = State.SpawnedCritical;
 		bagSprite.gameObject.SetActive(true);
 		bagMoneySprite.gameObject.SetActive(true);
-		bagSprite.PlayAnimation("CriticalDrop");
-		bagMoneySprite.PlayAnimation ("CriticalDrop");
+		bagSprite.PlayAnimation("CriticalDrop", LWFAnimationClipType.PlayOnce);
+		bagMoneySprite.PlayAnimation("CriticalDrop", LWFAnimationClipType.PlayOnce);
 		AudioController.instance.PlaySound(SoundEnum.MoneyBagDrop);
 		tapCritMoney.gameObject.SetActive(false);
 		moneySprite.gameObject.SetActive(false);
@@ -132,14 +132,14 @@ public class DroppedMoneyScript : Recyclable {
 	public void SetTapCritical(double moneyAmount) {
 		state = State.SpawnedCriticalTap;
 		tapCritMoney.gameObject.SetActive(true);
-		tapCritMoney.PlayAnimation("CriticalDrop");
+		tapCritMoney.PlayAnimation("CriticalDrop", LWFAnimationClipType.PlayOnce);
 		moneySprite.gameObject.SetActive(false);
 		bagSprite.gameObject.SetActive(false);
 		bagMoneySprite.gameObject.SetActive(false);
 	}
 
 	public void Whoosh() {
-		moneySprite.PlayAnimation("MoneySwipe");
+		moneySprite.PlayAnimation("MoneySwipe", LWFAnimationClipType.PlayOnce);
 	}
 
 	public bool IsCritical() {
@@ -156,10 +156,10 @@ public class DroppedMoneyScript : Recyclable {
 		}
 		if (animationName.Equals("CriticalDrop")) {
 			if (bagSprite.gameObject.activeInHierarchy) {
-				bagSprite.PlayAnimation("CriticalLand");
-				bagMoneySprite.PlayAnimation("CriticalLand");
+				bagSprite.PlayAnimation("CriticalLand", LWFAnimationClipType.PlayOnce);
+				bagMoneySprite.PlayAnimation("CriticalLand", LWFAnimationClipType.PlayOnce);
 			} else if (tapCritMoney.gameObject.activeInHierarchy) {
-				tapCritMoney.PlayAnimation("CriticalLand");
+				tapCritMoney.PlayAnimation("CriticalLand", LWFAnimationClipType.PlayOnce);
 			}
 		}
 	}

@@ -61,7 +61,7 @@ public class IAPModel : Singleton<IAPModel>, ISavableGlobal
         AddDelegates();
     }
 
-    void Destroy()
+    void OnDestroy()
     {
         RemoveDelegates();
     }

@@ -19,8 +19,8 @@ public class LocalNotificationController : Singleton<LocalNotificationController
     {
         // The delay is in seconds; 3 days comes to 259200.
         int waitTime = days * 24 * 60 * 60;
-        string title = GameModel.deviceType == DevicePlatform.IOS ? LocalizationModel.GetLocalizedString("NOTIFICATION_RETENTION_TITLE_IOS") : LocalizationModel.GetLocalizedString("NOTIFICATION_RETENTION_TITLE_ANDROID");
-        string body = GameModel.deviceType == DevicePlatform.IOS ? LocalizationModel.GetLocalizedString("NOTIFICATION_RETENTION_BODY_IOS") : LocalizationModel.GetLocalizedString("NOTIFICATION_RETENTION_BODY_ANDROID");
+        string title = GameModel.deviceType == DeviceType.iOS ? LocalizationModel.GetLocalizedString("NOTIFICATION_RETENTION_TITLE_IOS") : LocalizationModel.GetLocalizedString("NOTIFICATION_RETENTION_TITLE_ANDROID");
+        string body = GameModel.deviceType == DeviceType.iOS ? LocalizationModel.GetLocalizedString("NOTIFICATION_RETENTION_BODY_IOS") : LocalizationModel.GetLocalizedString("NOTIFICATION_RETENTION_BODY_ANDROID");
         double estimatedProfit = BusinessModel.instance.EstimateAllBusinessProfitByTime(waitTime);
         // When nothing is earned, the "no cash" text is used instead, so the body is never
         // formatted without an amount.
@@ -30,7 +30,7 @@ public class LocalNotificationController : Singleton<LocalNotificationController
         }
         else
         {
-            if (GameModel.deviceType == DevicePlatform.IOS)
+            if (GameModel.deviceType == DeviceType.iOS)
             {
                 title = LocalizationModel.GetLocalizedString("NOTIFICATION_RETENTION_TITLE_NO_CASH_IOS");
             }

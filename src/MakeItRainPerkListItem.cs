@@ -22,7 +22,7 @@ public class MakeItRainPerkListItem: PerkListItem
         if (Singleton<HUD>.instance.menuBar.GetActiveTab() == Tab.Perks)
         {
             string str = LocalizationModel.GetLocalizedString("PERK_DESCRIPTION_" + this.skillID.ToString());
-            str = str + ": $" + TeltaRel.ShowDoubleInShortString(Singleton<SkillModel>.instance.GetMakeItRainAmount(false));
+            str = str + ": $" + GHTool.ShowDoubleInShortString(Singleton<SkillModel>.instance.GetMakeItRainAmount(false));
             this.descriptionText.text = str;
         }
     }

@@ -283,9 +283,9 @@ public class MenuBar : MonoBehaviour
                 // Stores the tab in a local so the onComplete callback hides the old list even
                 // after activeTab has changed.
                 Tab targetTab = this.activeTab;
-                TeltaRel.StopTween(this.allPanels[this.activeTab]);
+                GHTool.StopTween(this.allPanels[this.activeTab]);
                 Action onComplete = () => this.allScrollLists[targetTab].gameObject.SetActive(false);
-                TeltaRel.MoveOut(this.allPanels[this.activeTab], this.activeTab == tabIndex, false, onComplete);
+                GHTool.MoveOut(this.allPanels[this.activeTab], this.activeTab == tabIndex, false, onComplete);
                 if (this.allMenuButtons.ContainsKey(this.activeTab))
                 {
                     this.allMenuButtons[this.activeTab].SetHighlight(false, true);
@@ -294,10 +294,10 @@ public class MenuBar : MonoBehaviour
         }
         if (this.allPanels.ContainsKey(tabIndex) && (this.activeTab != tabIndex))
         {
-            TeltaRel.StopTween(this.allPanels[tabIndex]);
+            GHTool.StopTween(this.allPanels[tabIndex]);
             // Animates the panel in only when opening from the closed state; a switch between two
             // open tabs snaps it into place.
-            TeltaRel.MoveIn(this.allPanels[tabIndex], this.activeTab == Tab.Closed);
+            GHTool.MoveIn(this.allPanels[tabIndex], this.activeTab == Tab.Closed);
             this.allScrollLists[tabIndex].gameObject.SetActive(true);
             if (this.allMenuButtons.ContainsKey(tabIndex))
             {

@@ -26,12 +26,12 @@ public class MenuBarButton : MonoBehaviour
             this.bgHighlightSprite.SetActive(true);
             // Stops any running tween on the sprite first, so a half-finished fade-out cannot hide
             // the highlight after it was shown.
-            TeltaRel.StopTween(this.bgHighlightSprite);
-            TeltaRel.MoveIn(this.bgHighlightSprite, useAnimation);
-            TeltaRel.StopTween(this.iconHighlightSprite);
+            GHTool.StopTween(this.bgHighlightSprite);
+            GHTool.MoveIn(this.bgHighlightSprite, useAnimation);
+            GHTool.StopTween(this.iconHighlightSprite);
             if (useAnimation)
             {
-                TeltaRel.ScaleTo(this.iconHighlightSprite, this.activeScale, this.uiLoc.animDuration, LeanTweenType.easeSpring);
+                GHTool.ScaleTo(this.iconHighlightSprite, this.activeScale, this.uiLoc.animDuration, LeanTweenType.easeSpring);
             }
             else
             {
@@ -40,12 +40,12 @@ public class MenuBarButton : MonoBehaviour
         }
         else
         {
-            TeltaRel.StopTween(this.bgHighlightSprite);
-            TeltaRel.StopTween(this.iconHighlightSprite);
-            TeltaRel.MoveOut(this.bgHighlightSprite, useAnimation, false, null);
+            GHTool.StopTween(this.bgHighlightSprite);
+            GHTool.StopTween(this.iconHighlightSprite);
+            GHTool.MoveOut(this.bgHighlightSprite, useAnimation, false, null);
             if (useAnimation)
             {
-                TeltaRel.ScaleTo(this.iconHighlightSprite, this.inactiveScale, this.uiLoc.animDuration, 0f, LeanTweenType.linear, delegate {
+                GHTool.ScaleTo(this.iconHighlightSprite, this.inactiveScale, this.uiLoc.animDuration, 0f, LeanTweenType.linear, delegate {
                     this.bgSprite.SetActive(true);
                     this.bgHighlightSprite.SetActive(false);
                     this.iconSprite.SetActive(true);

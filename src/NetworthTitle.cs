@@ -78,8 +78,8 @@ public class NetworthTitle : MonoBehaviour
     /// </summary>
     private void PulseTitle()
     {
-        TeltaRel.ScaleTo(this.titleText.gameObject, Vector3.one * 1.5f, 0.1f, 0f, LeanTweenType.easeSpring, delegate {
-            TeltaRel.ScaleTo(this.titleText.gameObject, Vector3.one, 0.2f, 0f, LeanTweenType.easeSpring, delegate {
+        GHTool.ScaleTo(this.titleText.gameObject, Vector3.one * 1.5f, 0.1f, 0f, LeanTweenType.easeSpring, delegate {
+            GHTool.ScaleTo(this.titleText.gameObject, Vector3.one, 0.2f, 0f, LeanTweenType.easeSpring, delegate {
                 this.PulseTitle();
             });
         });
@@ -129,12 +129,12 @@ public class NetworthTitle : MonoBehaviour
     {
         if (anim == "Start")
         {
-            TeltaRel.StopTween(this.titleText.gameObject);
-            TeltaRel.ScaleTo(this.titleText.gameObject, Vector3.zero, 0.3f);
+            GHTool.StopTween(this.titleText.gameObject);
+            GHTool.ScaleTo(this.titleText.gameObject, Vector3.zero, 0.3f);
         }
         else if (anim == "End")
         {
-            TeltaRel.StopTween(this.titleText.gameObject);
+            GHTool.StopTween(this.titleText.gameObject);
             this.titleText.transform.localScale = Vector3.one;
             this.titleText.GetComponent<RectTransform>().anchoredPosition = (Vector2) Vector3.zero;
             this.progressBar.gameObject.SetActive(true);

@@ -234,7 +234,7 @@ public class OptionPanelScript : PanelScript
 		// checks.
 		if ( Singleton<GameController>.instance.IsInReview() )
 		{	// For apple video ads review purpose
-			Singleton<FatCatController>.instance.UndismissFatCatNow();
+			Singleton<FairyModel>.instance.UndismissFatCatNow();
 			return;
 		}
 
@@ -244,7 +244,7 @@ public class OptionPanelScript : PanelScript
 		    (Singleton<FairyModel>.instance.IsFatCatBonusAvailable() ||
 		  !Singleton<GameModel>.instance.optionFairyVideoOn) ) // High enough net worth	
 		{	
-			Singleton<FatCatController>.instance.UndismissFatCatNow();	
+			Singleton<FairyModel>.instance.UndismissFatCatNow();	
 			
 			// The Fat Cat bonus depends on video ads, so ads are switched on here. Calling
 			// FairyButtonClicked also updates the on/off label.

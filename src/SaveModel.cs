@@ -29,8 +29,8 @@ public class SaveModel : Singleton<SaveModel> {
 	public void Save(bool forceSave = false) {
 		if(forceSave == false && saveTimer > 0) {
 			// If there is a successive call, postpone the upcoming save until the MIN_SAVE_INTERVAL has been passed since the last call
-			CancelInvoke("Save");
-			Invoke("Save", MIN_SAVE_INTERVAL);
+			CancelInvoke("SaveMethod");
+			Invoke("SaveMethod", MIN_SAVE_INTERVAL);
 		}
 		else {
 			SaveMethod();

@@ -10,13 +10,14 @@ public delegate void RequestFinishedDelegate(ServerResponse response);
 
 public class ServerRequest
 {
+    public static string baseUrl = "https://api.example"; // the start and the tests point it at the game server stand-in
     private string url;
     private HTTPMethods requestMethod;
     private Dictionary<string, System.Object> data;
 
 	public ServerRequest(string endpointPath)
 	{
-        url = string.Format("{0}{1}", "https://api.example", endpointPath);
+        url = string.Format("{0}{1}", baseUrl, endpointPath);
 		data = new Dictionary<string, System.Object>();
         requestMethod = HTTPMethods.Post;
 	}

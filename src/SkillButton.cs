@@ -111,7 +111,7 @@ public class SkillButton : MonoBehaviour
 		if (skillID == this.skillID) {
 			SetTimerColor(); // always do this before timer sync
 			SyncTimer();
-		} else if (fairySkillID != SkillID.None && skillID == fairySkillID) {
+		} else if (fairySkillID != SkillID.none && skillID == fairySkillID) {
 			// turn skill sprite gray when fairy is active, since it will block other skill activation
 			isFairySkillActive = skillStatus == SkillStatus.Active ? true : false;
 			SetTimerColor();

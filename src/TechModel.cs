@@ -488,8 +488,8 @@ public class TechModel : Singleton<TechModel>, ISavableGlobal
             for (int i = 0; i < serverTechCards.Count; i++)
             {
                 Dictionary<string, object> iTechCard = serverTechCards[i] as Dictionary<string, object>;
-                int iTechID = TeltaRel.GetIntFromDict("id", iTechCard);
-                int iTechLevel = TeltaRel.GetIntFromDict("level", iTechCard);
+                int iTechID = GHTool.GetIntFromDict("id", iTechCard);
+                int iTechLevel = GHTool.GetIntFromDict("level", iTechCard);
                 // add multiple
                 for (int j = 0; j < iTechLevel; j++)
                 {
@@ -507,7 +507,7 @@ public class TechModel : Singleton<TechModel>, ISavableGlobal
     {
         // Cards are applied before being queued. Unknown IDs are skipped for ownership but still
         // queued for the animation.
-        TeltaRel.LogInTestMode("GetNewTechCard techCardIDs:" + Json.Serialize(techCardIDs));
+        GHTool.LogInTestMode("GetNewTechCard techCardIDs:" + Json.Serialize(techCardIDs));
         for (int i = 0; i < techCardIDs.Count; i++)
         {
             GetNewTechCard(techCardIDs[i]);

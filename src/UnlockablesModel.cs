@@ -270,7 +270,7 @@ public class UnlockablesModel : Singleton<UnlockablesModel>, ISavableLocal
         switch (unlockableInfo.unlockableType)
         {
             case UnlockableType.BuildingAutoCollect:
-                BusinessModel.instance.ModifyAutoCollect((BusinessID)itemID, unlock: true);
+                BusinessModel.instance.ModifyAutoCollect((BusinessID)itemID, iAutoCollect: true);
                 break;
             case UnlockableType.ThisBuildingCost:
                 BusinessModel.instance.ModifyBaseCost((BusinessID)itemID, amount);

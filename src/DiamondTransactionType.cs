@@ -1,0 +1,6 @@
+public enum DiamondTransactionType {
+	Local,
+	Achievement,
+	Networth,
+	Server
+}

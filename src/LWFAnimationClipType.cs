@@ -1,0 +1,6 @@
+public enum LWFAnimationClipType {
+	Loop,
+	PlayOnce,
+	Stop,
+	DelayStart
+}

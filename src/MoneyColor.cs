@@ -1,0 +1,5 @@
+public enum MoneyColor {
+	None,
+	Normal,
+	Special
+}

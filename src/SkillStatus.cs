@@ -1,0 +1,6 @@
+public enum SkillStatus {
+	Locked,
+	Ready,
+	Active,
+	OnCooldown
+}

@@ -1,0 +1,6 @@
+public enum TouchType {
+	Began,
+	Moved,
+	Ended,
+	Cancelled
+}
