@@ -1,6 +1,7 @@
 // Part of the engine stand-in: a plain replacement for the Unity engine (no rendering).
 // Instantiate (cloning an object tree with its serialized fields) and the blank fill that stands
-// for what a scene file would hold: null serialized references get blank children or assets.
+// for what a scene file would hold: null serialized references get blank children or assets, and
+// null serialized strings, arrays and lists get "" and empty ones, as the engine's serializer gives.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -160,10 +161,12 @@ namespace UnityEngine
 
 		// ================================================================ blank fill
 
-		/// <summary>Fills the null serialized Object references of the scripts on go (not its children: those are filled in turn).</summary>
+		/// <summary>
+		/// Fills the null serialized fields of the scripts on go (not its children: those are filled in turn):
+		/// strings, arrays and lists as the engine's serializer gives them ("", empty), Object references with blanks.
+		/// </summary>
 		internal static void FillBlanks(GameObject go, int depth)
 		{
-			if (depth >= MaxBlankDepth) return;
 			foreach (Component c in go.components.ToArray())
 			{
 				if (!(c is MonoBehaviour) || c.isDestroyed || c.GetType().Assembly == engineAssembly) continue;
@@ -172,12 +175,22 @@ namespace UnityEngine
 					if (t.Assembly == engineAssembly) continue;
 					foreach (FieldInfo f in t.GetFields(Declared))
 					{
-						if (!IsBlankable(f) || !ReferenceEquals(f.GetValue(c), null)) continue;
-						object blank = MakeBlank(f, go, depth);
-						if (blank != null) f.SetValue(c, blank);
+						if (!ReferenceEquals(f.GetValue(c), null)) continue;
+						object value = IsSerialized(f) ? EmptyValue(f.FieldType) : null;
+						if (value == null && depth < MaxBlankDepth && IsBlankable(f)) value = MakeBlank(f, go, depth);
+						if (value != null) f.SetValue(c, value);
 					}
 				}
 			}
+		}
+
+		/// <summary>What the engine's serializer gives a serialized string, array or list it holds nothing for.</summary>
+		static object EmptyValue(Type t)
+		{
+			if (t == typeof(string)) return "";
+			if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
+			return null;
 		}
 
 		static bool IsBlankable(FieldInfo f)

@@ -177,7 +177,7 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Runs action as a scene is built: objects created meanwhile get no Awake until it ends; then
-		/// their null serialized references get blanks, then Awake/OnEnable run for the active scripts.
+		/// their null serialized references get blanks (strings, arrays and lists empty ones), then Awake/OnEnable run for the active scripts.
 		/// </summary>
 		public static void Build(Action action)
 		{
