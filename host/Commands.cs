@@ -9,6 +9,7 @@
 //   key KEYS          keys held together for one frame, e.g. key LeftAlt+Alpha3 (KeyCode names, or "`", "a", "1")
 //   wait SECONDS      runs frames of simulated time, 60 per second
 //   pause / resume    OnApplicationPause(true) / OnApplicationPause(false) to every script
+//                     (while paused, wait SECONDS runs no frames: the device clock moves on, see Wait)
 //   quit              OnApplicationQuit to every script, then the game ends
 //
 // A path is the names from the root down, "Canvas/Panel/OkButton"; a second, third... sibling of the
@@ -17,6 +18,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
@@ -25,6 +27,8 @@ public class Commands
 {
 	/// <summary>How long (real seconds) a frame waits for background work in flight (HTTP) before it runs.</summary>
 	public static double WorkTimeoutSeconds = 10;
+
+	bool paused;
 
 	/// <summary>True once the game has quit (the `quit` command, or Application.Quit).</summary>
 	public bool HasQuit { get; private set; }
@@ -50,12 +54,12 @@ public class Commands
 			case "touch": output = Touch(rest); break;
 			case "key": output = Key(rest); break;
 			case "wait": output = Wait(rest); break;
-			case "pause": Engine.Pause(true); Frames(1); output = ""; break;
-			case "resume": Engine.Pause(false); Frames(1); output = ""; break;
+			case "pause": Engine.Pause(true); paused = true; Frames(1); output = ""; break;
+			case "resume": Engine.Pause(false); paused = false; Frames(1); output = ""; break;
 			case "quit": Quit(); output = ""; break;
 			default: output = "unknown command: " + verb; break;
 		}
-		if (!HasQuit && Time.frameCount == frameBefore) Frames(1);
+		if (!HasQuit && Time.frameCount == frameBefore && !(paused && verb == "wait")) Frames(1);
 		if (!HasQuit && Engine.QuitRequested)
 		{
 			Quit();
@@ -264,6 +268,16 @@ public class Commands
 		double seconds;
 		if (!double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds) || seconds < 0)
 			return "usage: wait SECONDS";
+		if (paused)
+		{
+			// A paused app runs no frames while the device clock moves on. The game measures its time
+			// away on the wall clock (GHTime: from the moment it paused, lastInactiveTime, to
+			// DateTime.UtcNow on resume), so the seconds waited move that moment back by as much.
+			FieldInfo away = typeof(GHTime).GetField("lastInactiveTime", BindingFlags.Static | BindingFlags.NonPublic);
+			DateTime since = (DateTime)away.GetValue(null);
+			if (since != DateTime.MaxValue) away.SetValue(null, since.AddSeconds(-seconds));
+			return "";
+		}
 		Frames(Math.Max(1, (int)Math.Round(seconds * Engine.FramesPerSecond)));
 		return "";
 	}

@@ -36,7 +36,10 @@ public static partial class PlayScene
 			skillButtons.Add(b);
 		}
 		Get<TutorialController>(models).skillButtons = skillButtons;
-		Get<TutorialController>(models).tutorialFingerPrefab = Template(Make("TutorialFinger", null, typeof(TutorialFingerScript)));
+		// The finger is a picture in the game; here it carries a label so the screen shows where it points.
+		GameObject finger = Make("TutorialFinger", null, typeof(TutorialFingerScript));
+		Make<Text>("hand", finger.transform).text = "tap here";
+		Get<TutorialController>(models).tutorialFingerPrefab = Template(finger);
 
 		hud.menuBar = BuildMenuBar(h, hud);
 

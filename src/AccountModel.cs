@@ -169,6 +169,7 @@ public class AccountModel : Singleton<AccountModel>, ISavableGlobal
 		{
 			DisplayNameChangedDelegate();
 		}
+		SyncPlayer(true);
 	}
 
 	public void SetCheaterState(CheaterState iCheaterState)

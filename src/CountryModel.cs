@@ -841,19 +841,17 @@ public class CountryModel : Singleton<CountryModel>, ISavableGlobal {
         System.TimeSpan timeRemaining = Singleton<CountryModel>.instance.warEndsAt - GHTime.currentTimeUTC;
         if (timeRemaining.TotalSeconds < -5*60) { //war ended more than 5 minutes ago
             needToShowWar = true; // will need to show war
-            return;
         }
             
         // check if the war was viewed
         var now = GHTime.currentTimeUTC;
         var cycleEnd = new DateTime(now.Year, now.Month, now.Day, ServerVarsModel.warEndHour, 9, 0);
         int delta = 7;
-        if (cycleEnd.DayOfWeek != DayOfWeek.Sunday)
+        if (cycleEnd.DayOfWeek != (DayOfWeek)ServerVarsModel.warEndDayOfWeek || cycleEnd > now)
             delta = ((ServerVarsModel.warEndDayOfWeek - (int)cycleEnd.DayOfWeek) + 7) % 7;
-        cycleEnd.AddDays(delta - 7);
+        cycleEnd = cycleEnd.AddDays(delta - 7);
         if ((cycleEnd - lastWarViewed).TotalSeconds > -5*60) { //last viewed no later than 5 mins after the war
             needToShowWar = true; // will need to show war
-            return;
         }
             
         needToShowWarResults = needToShowWar;

@@ -55,6 +55,7 @@ public class PlayerAnimationStateMachine : MonoBehaviour
 	private Vector3 targetPosition;
 	private bool collectCriticalBundle;
 	private int collectedMoney;
+	private bool isFinishing;
 
 	void Awake()
 	{
@@ -145,11 +146,19 @@ public class PlayerAnimationStateMachine : MonoBehaviour
 
 	private void FinishState()
 	{
+		// A listener that interrupts again (the game reloading at the end of a prestige or world
+		// unlock) only leaves its next state: this state is already finishing.
+		if (isFinishing)
+		{
+			return;
+		}
+		isFinishing = true;
 		States finishedState = currentState;
 		if (OnStateFinished != null)
 		{
 			OnStateFinished(finishedState);
 		}
+		isFinishing = false;
 		PlayState(GetNextState(finishedState));
 	}
 

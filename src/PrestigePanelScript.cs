@@ -65,6 +65,7 @@ public class PrestigePanelScript : PanelScript
 							{
 								//set data
 								this.percentileText.text = GHTool.ReplaceStringInString(LocalizationModel.GetLocalizedString("TOP_PERCENT"), "[XXX]", currentLeaderboardPercent + "%");
+								this.percentileText.gameObject.SetActive(true);
 
 								// No previous entry means the player already holds the first
 								// listed rank, so there is no higher rank to push for.

@@ -25,8 +25,7 @@ public class UnlockablesModel : Singleton<UnlockablesModel>, ISavableLocal
     public Action<UnlockableInfo> UnlockableChangedDelegate;
 
     /// <summary>
-    /// Highest ID parsed. AddNextCurrentUnlockable compares with "&lt;", so this last ID is never
-    /// added to the window.
+    /// Highest ID parsed.
     /// </summary>
     int lastAvailableUnlockableID;
 
@@ -122,7 +121,7 @@ public class UnlockablesModel : Singleton<UnlockablesModel>, ISavableLocal
 
     void AddNextCurrentUnlockable()
     {
-        if (lastShownUnlockableID < lastAvailableUnlockableID)
+        if (lastShownUnlockableID <= lastAvailableUnlockableID)
         {
             AddToCurrentUnlockable(lastShownUnlockableID);
             lastShownUnlockableID++;

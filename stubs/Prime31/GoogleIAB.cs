@@ -88,7 +88,7 @@ namespace Prime31
 			{
 				if (sku != null)
 				{
-					products.Add(new GoogleSkuInfo { productId = sku, title = sku, description = sku, price = "0.99", priceCurrencyCode = "USD" });
+					products.Add(new GoogleSkuInfo { productId = sku, title = sku, description = sku, price = "", priceCurrencyCode = "USD" }); // no store price: the game shows its own
 				}
 			}
 			GoogleIABManager.RaiseQueryInventorySucceeded(new List<GooglePurchase>(ownedPurchases.Values), products);
