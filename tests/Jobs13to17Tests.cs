@@ -1,3 +1,4 @@
+using static TestGame;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,11 +45,6 @@ public class Jobs13to17Tests : IDisposable
 		Run(g, "click TechTab|click buyTechButton|click AlertPanel(Clone)/yesButton|wait 2");
 	}
 
-	static string Shown(Commands g, string end)
-	{
-		string line = g.Run("screen").Split('\n').FirstOrDefault(l => l.Contains(end + ": "));
-		return line == null ? null : line.Substring(line.IndexOf(end + ": ") + end.Length + 2);
-	}
 
 	static void OpenPrestigePanel(Commands g)
 	{

@@ -1,3 +1,4 @@
+using static TestGame;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,16 +22,6 @@ public class Jobs1to6Tests
 		return g;
 	}
 
-	/// <summary>What screen shows at the first path ending with end (null when none).</summary>
-	static string Shown(Commands g, string end)
-	{
-		foreach (string l in g.Run("screen").Split('\n'))
-		{
-			int i = l.IndexOf(": ");
-			if (i > 0 && l.Substring(0, i).EndsWith(end)) return l.Substring(i + 2);
-		}
-		return null;
-	}
 
 	/// <summary>Money given, then the business tab opened once the rows have heard of it.</summary>
 	static Commands WithMoney(double money, string tab = "BusinessTab")

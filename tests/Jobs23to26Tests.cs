@@ -1,3 +1,4 @@
+using static TestGame;
 using System;
 using System.IO;
 using System.Linq;
@@ -12,16 +13,6 @@ public class Jobs23to26Tests
 {
 	static BusinessInfo B1 => BusinessModel.instance.GetBusinessInfo(BusinessID.Business1);
 
-	/// <summary>What screen shows at the first path ending with end (null when none).</summary>
-	static string Shown(Commands g, string end)
-	{
-		foreach (string l in g.Run("screen").Split('\n'))
-		{
-			int i = l.IndexOf(": ");
-			if (i > 0 && l.Substring(0, i).EndsWith(end)) return l.Substring(i + 2);
-		}
-		return null;
-	}
 
 	static Commands Start(string data, bool testMode = false, string server = null)
 	{

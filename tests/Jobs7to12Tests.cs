@@ -1,3 +1,4 @@
+using static TestGame;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -25,16 +26,6 @@ public class Jobs7to12Tests
 		return g;
 	}
 
-	/// <summary>What screen shows at the first path ending with end (null when none).</summary>
-	static string Shown(Commands g, string end)
-	{
-		foreach (string l in g.Run("screen").Split('\n'))
-		{
-			int i = l.IndexOf(": ");
-			if (i > 0 && l.Substring(0, i).EndsWith(end)) return l.Substring(i + 2);
-		}
-		return null;
-	}
 
 	/// <summary>The player away for the seconds given: paused, the device clock moved on, back.</summary>
 	static void Away(Commands g, int seconds)

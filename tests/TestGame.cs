@@ -17,4 +17,15 @@ public static class TestGame
 		Engine.LogWriter = null;
 		return HostGame.Start(new HostOptions { DataPath = dataFolder ?? NewDataFolder(), TestMode = testMode });
 	}
+
+	/// <summary>What screen shows at the first path ending with end (null when none).</summary>
+	public static string Shown(Commands g, string end)
+	{
+		foreach (string l in g.Run("screen").Split('\n'))
+		{
+			int i = l.IndexOf(": ");
+			if (i > 0 && l.Substring(0, i).EndsWith(end)) return l.Substring(i + 2);
+		}
+		return null;
+	}
 }
