@@ -170,7 +170,7 @@ public class Commands
 		Button b = FindComponent<Button>(path, "button", out error);
 		if (b == null) return error;
 		if (!b.interactable) return "the button at " + path + " is not interactable";
-		Deliver(() => b.onClick.Invoke());
+		Engine.RunFn(() => b.onClick.Invoke());
 		Frames(1);
 		return "";
 	}
@@ -181,7 +181,7 @@ public class Commands
 		Toggle t = FindComponent<Toggle>(path, "toggle", out error);
 		if (t == null) return error;
 		if (!t.interactable) return "the toggle at " + path + " is not interactable";
-		Deliver(() => t.isOn = !t.isOn);
+		Engine.RunFn(() => t.isOn = !t.isOn);
 		Frames(1);
 		return "";
 	}
@@ -206,16 +206,9 @@ public class Commands
 		InputField f = FindComponent<InputField>(path, "input field", out error);
 		if (f == null) return error;
 		if (!f.interactable) return "the input field at " + path + " is not interactable";
-		Deliver(() => f.TypeAndSubmit(text));
+		Engine.RunFn(() => f.TypeAndSubmit(text));
 		Frames(1);
 		return "";
-	}
-
-	/// <summary>Runs a UI event as the event system would: an exception is logged, not thrown.</summary>
-	static void Deliver(Action a)
-	{
-		try { a(); }
-		catch (Exception e) { Debug.LogException(e); }
 	}
 
 	// ------------------------------------------------------------ touches, keys, time

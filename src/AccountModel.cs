@@ -115,7 +115,7 @@ public class AccountModel : Singleton<AccountModel>, ISavableGlobal
 
 	void SyncPlayerLoop()
 	{
-		SyncPlayer(false);
+		SyncPlayer(true);
 	}
 
 	void RetrySyncPlayer()

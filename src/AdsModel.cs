@@ -14,26 +14,9 @@ public class AdsModel : Singleton<AdsModel>
 	public Action VideoWatchedDelegate;
 
 	/// <summary>
-	/// Set by the network's report, raised on the next frame.
-	/// </summary>
-	bool videoWatchedPending;
-
-	/// <summary>
 	/// The rating panel is offered at most once a session.
 	/// </summary>
 	bool rateGamePanelShown;
-
-	void Update()
-	{
-		if (videoWatchedPending)
-		{
-			videoWatchedPending = false;
-			if (VideoWatchedDelegate != null)
-			{
-				VideoWatchedDelegate();
-			}
-		}
-	}
 
 	public void ShowFairyVideo()
 	{
@@ -41,15 +24,11 @@ public class AdsModel : Singleton<AdsModel>
 		AdNetwork.ShowRewardedVideo("fairy", VideoFinishedHandler);
 	}
 
-	/// <summary>
-	/// The network reports from outside the game's frame; listeners hear about it on the next
-	/// frame, after ShowFairyVideo has returned and they are waiting for it.
-	/// </summary>
 	private void VideoFinishedHandler(bool watchedToEnd)
 	{
-		if (watchedToEnd)
+		if (watchedToEnd && VideoWatchedDelegate != null)
 		{
-			videoWatchedPending = true;
+			VideoWatchedDelegate();
 		}
 	}
 

@@ -1,3 +1,4 @@
+using static TestGame;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,25 +11,7 @@ using Xunit;
 public class Jobs18to22Tests
 {
 	/// <summary>A new game past the name panel; net worth as given (a stand-in for playing that far).</summary>
-	static Commands Play(double netWorth = 0, string dir = null, bool testMode = false)
-	{
-		Commands g = TestGame.Start(dir, testMode);
-		g.Run("wait 1");
-		g.Run("click NameInputPanel(Clone)/yesButton");
-		if (netWorth > 0) PlayerModel.instance.AddMoney(netWorth);
-		g.Run("wait 2");
-		return g;
-	}
-
-	/// <summary>What the device plug-in prints (to the console) while the action runs.</summary>
-	static string Printed(Action a)
-	{
-		StringWriter w = new StringWriter();
-		TextWriter old = Console.Out;
-		Console.SetOut(w);
-		try { a(); } finally { Console.SetOut(old); }
-		return w.ToString();
-	}
+	static Commands Play(double netWorth = 0, string dir = null, bool testMode = false) => Named(netWorth, 2, dir, testMode);
 
 	[Fact]
 	public void Job18_TappedFairyDropsAChestThatGivesABonus()

@@ -10,17 +10,10 @@ using S = PlayerAnimationStateMachine.States;
 [Collection("game")]
 public class Jobs1to6Tests
 {
-	static PlayerModel P => PlayerModel.instance;
 	static PlayerController PC => PlayerController.instance;
-	static BusinessInfo B1 => BusinessModel.instance.GetBusinessInfo(BusinessID.Business1);
 
-	static Commands Named()
-	{
-		Commands g = TestGame.Start();
-		g.Run("wait 1");
-		g.Run("click NameInputPanel(Clone)/yesButton");
-		return g;
-	}
+	/// <summary>TestGame.Named with no wait after the name panel.</summary>
+	static Commands Named() => TestGame.Named(waitAfter: 0);
 
 
 	/// <summary>Money given, then the business tab opened once the rows have heard of it.</summary>

@@ -11,9 +11,6 @@ using Xunit;
 [Collection("game")]
 public class Jobs23to26Tests
 {
-	static BusinessInfo B1 => BusinessModel.instance.GetBusinessInfo(BusinessID.Business1);
-
-
 	static Commands Start(string data, bool testMode = false, string server = null)
 	{
 		Engine.LogWriter = null;
@@ -42,16 +39,6 @@ public class Jobs23to26Tests
 	{
 		for (int i = 0; i < n; i++) { g.Run("tap"); g.Run("wait 0.2"); }
 		g.Run("wait 1");
-	}
-
-	/// <summary>What the device stand-in (and anything else) prints to the console while run runs.</summary>
-	static string Printed(Action run)
-	{
-		TextWriter old = Console.Out;
-		StringWriter w = new StringWriter();
-		Console.SetOut(w);
-		try { run(); } finally { Console.SetOut(old); }
-		return w.ToString();
 	}
 
 	[Fact]

@@ -9,23 +9,10 @@ using Xunit;
 [Collection("game")]
 public class Jobs7to12Tests
 {
-	static PlayerModel P => PlayerModel.instance;
 	static SkillModel Sk => SkillModel.instance;
 	static IAPModel Iap => IAPModel.instance;
 	static BusinessInfo B(int n) => BusinessModel.instance.GetBusinessInfo((BusinessID)n);
 	static double Bonus(BonusType t) => BonusModel.instance.GetBonus(t);
-
-	/// <summary>A new game, named, with the money given.</summary>
-	static Commands Named(double money = 0)
-	{
-		Commands g = TestGame.Start();
-		g.Run("wait 1");
-		g.Run("click NameInputPanel(Clone)/yesButton");
-		if (money > 0) P.AddMoney(money);
-		g.Run("wait 1");
-		return g;
-	}
-
 
 	/// <summary>The player away for the seconds given: paused, the device clock moved on, back.</summary>
 	static void Away(Commands g, int seconds)

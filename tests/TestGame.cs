@@ -28,4 +28,29 @@ public static class TestGame
 		}
 		return null;
 	}
+
+	public static PlayerModel P => PlayerModel.instance;
+	public static BusinessInfo B1 => BusinessModel.instance.GetBusinessInfo(BusinessID.Business1);
+
+	/// <summary>A new game (in dataFolder when given), waited 1s, the name panel's yes clicked, the money given (when > 0),
+	/// then waited waitAfter seconds (none at 0).</summary>
+	public static Commands Named(double money = 0, int waitAfter = 1, string dataFolder = null, bool testMode = false)
+	{
+		Commands g = Start(dataFolder, testMode);
+		g.Run("wait 1");
+		g.Run("click NameInputPanel(Clone)/yesButton");
+		if (money > 0) P.AddMoney(money);
+		if (waitAfter > 0) g.Run("wait " + waitAfter);
+		return g;
+	}
+
+	/// <summary>What is printed to the console (by the device stand-ins and anything else) while run runs.</summary>
+	public static string Printed(Action run)
+	{
+		StringWriter w = new StringWriter();
+		TextWriter old = Console.Out;
+		Console.SetOut(w);
+		try { run(); } finally { Console.SetOut(old); }
+		return w.ToString();
+	}
 }

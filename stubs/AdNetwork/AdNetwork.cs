@@ -5,14 +5,15 @@ using System;
 public static class AdNetwork
 {
 	/// <summary>
-	/// "Plays" a rewarded video: reports it finished (true: watched to the end) at once.
+	/// "Plays" a rewarded video: reports it finished (true: watched to the end) on the next frame,
+	/// as a network reports from outside the game's frame.
 	/// </summary>
 	public static void ShowRewardedVideo(string placement, Action<bool> onFinished)
 	{
 		Console.WriteLine("[AdNetwork] rewarded video: placement=\"" + placement + "\" (not played, reported finished)");
 		if (onFinished != null)
 		{
-			onFinished(true);
+			UnityEngine.MainThread.Post(() => onFinished(true));
 		}
 	}
 

@@ -1,8 +1,7 @@
 // Stand-in for the Amazon In-App Purchasing plug-in (namespace com.amazon.device.iap.cpt:
 // AmazonIapV2Impl, IAmazonIapV2, the request inputs and responses). Billing is not rebuilt:
 // product data answers with the requested SKUs, user data with a fixed user, and every purchase
-// ends with status "FAILED" (not paid). Only a test may set payPurchasesForTests, which makes a
-// purchase end "SUCCESSFUL". Responses reach the listeners on the engine stand-in's frame loop.
+// ends with status "FAILED" (not paid). Responses reach the listeners on the engine stand-in's frame loop.
 using System;
 using System.Collections.Generic;
 
@@ -64,10 +63,7 @@ namespace com.amazon.device.iap.cpt
 
 	public class AmazonIapV2Impl : IAmazonIapV2
 	{
-		public const string USER_ID = "amzn1.account.STANDIN";
-
-		/// <summary>Set only by a test's own call: purchases then end "SUCCESSFUL".</summary>
-		public static bool payPurchasesForTests;
+		const string USER_ID = "amzn1.account.STANDIN";
 
 		static readonly AmazonIapV2Impl instance = new AmazonIapV2Impl();
 
@@ -103,7 +99,7 @@ namespace com.amazon.device.iap.cpt
 
 		public void Purchase(SkuInput input)
 		{
-			PurchaseResponse response = new PurchaseResponse { Status = payPurchasesForTests ? "SUCCESSFUL" : "FAILED" };
+			PurchaseResponse response = new PurchaseResponse { Status = "FAILED" };
 			Raise(() => purchaseListeners?.Invoke(response));
 		}
 

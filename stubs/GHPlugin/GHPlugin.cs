@@ -4,8 +4,8 @@ using System;
 
 public static class GHPlugin
 {
-	/// <summary>The game's bundle identifier (GameModel.bundleIdentifier); a host may set another.</summary>
-	public static string bundleIdentifier = "com.evtazocorp.tapmoney";
+	/// <summary>The game's bundle identifier (GameModel.bundleIdentifier).</summary>
+	const string bundleIdentifier = "com.evtazocorp.tapmoney";
 
 	public static void TriggerImmersiveMode()
 	{

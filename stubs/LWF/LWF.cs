@@ -51,7 +51,6 @@ namespace LWF
 		public int currentFrame { get { return frame; } }
 		public bool playing { get { return isPlaying; } }
 		public int totalFrames { get; private set; }
-		ColorTransform colorTransform;
 
 		public void GotoAndPlay(int frameNo)
 		{
@@ -76,9 +75,9 @@ namespace LWF
 			isPlaying = true;
 		}
 
+		/// <summary>Nothing is drawn, so the colour is not kept.</summary>
 		public void SetColorTransform(ColorTransform colorTransform)
 		{
-			this.colorTransform = colorTransform;
 		}
 
 		void Jump(int frameNo)

@@ -64,7 +64,7 @@ namespace Prime31
 	public static class GoogleIAB
 	{
 		/// <summary>The billing result code of a purchase that was not paid (user cancelled).</summary>
-		public const int PURCHASE_NOT_PAID_CODE = 1;
+		const int PURCHASE_NOT_PAID_CODE = 1;
 
 		/// <summary>Set only by a test's own call: purchases then complete as paid.</summary>
 		public static bool payPurchasesForTests;

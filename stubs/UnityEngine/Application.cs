@@ -22,6 +22,12 @@ namespace UnityEngine
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
 		internal static string dataFolder;
+		/// <summary>Sets the data folder and creates it.</summary>
+		internal static void SetDataFolder(string path)
+		{
+			dataFolder = Path.GetFullPath(path);
+			Directory.CreateDirectory(dataFolder);
+		}
 		static LogCallback logCallback;
 		internal static readonly List<string> openedURLs = new List<string>();
 
@@ -39,8 +45,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (dataFolder == null) dataFolder = Path.GetFullPath("data");
-				Directory.CreateDirectory(dataFolder);
+				if (dataFolder == null) SetDataFolder("data");
 				return dataFolder;
 			}
 		}
@@ -88,16 +93,15 @@ namespace UnityEngine
 	public static class Time
 	{
 		internal static double timeExact, unscaledExact;
-		static float delta, unscaledDelta;
+		static float delta;
 		static int frames;
 		static float scale = 1f;
 
-		internal static void ResetClock() { timeExact = 0; unscaledExact = 0; delta = 0; unscaledDelta = 0; frames = 0; scale = 1f; }
+		internal static void ResetClock() { timeExact = 0; unscaledExact = 0; delta = 0; frames = 0; scale = 1f; }
 
 		internal static void Advance(double unscaled)
 		{
 			frames++;
-			unscaledDelta = (float)unscaled;
 			delta = (float)(unscaled * scale);
 			unscaledExact += unscaled;
 			timeExact += unscaled * scale;
@@ -106,7 +110,6 @@ namespace UnityEngine
 		/// <summary>Simulated game time (scaled), advanced 1/60 s per frame.</summary>
 		public static float time { get { return (float)timeExact; } }
 		public static float deltaTime { get { return delta; } }
-		public static float unscaledDeltaTime { get { return unscaledDelta; } }
 		/// <summary>Simulated: the unscaled time of the frame loop.</summary>
 		public static float realtimeSinceStartup { get { return (float)unscaledExact; } }
 		public static int frameCount { get { return frames; } }

@@ -32,9 +32,7 @@ namespace UnityEngine
 
 	public class Sprite : Object
 	{
-		[NonSerialized] internal Texture2D textureField;
 		[NonSerialized] internal Rect rectField = new Rect(0, 0, 100, 100);
-		public Texture2D texture { get { return textureField; } }
 		public Rect rect { get { return rectField; } }
 	}
 
@@ -143,7 +141,7 @@ namespace UnityEngine
 		internal static Object Blank(Type type, string name)
 		{
 			Object o;
-			if (type == typeof(Sprite)) o = new Sprite { textureField = new Texture2D(100, 100) { name = name } };
+			if (type == typeof(Sprite)) o = new Sprite();
 			else if (type == typeof(Texture)) o = new Texture2D(100, 100);
 			else if (type == typeof(TextAsset)) o = new TextAsset("");
 			else o = (Object)Activator.CreateInstance(type, true);

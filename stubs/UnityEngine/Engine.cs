@@ -10,7 +10,7 @@
 //   Engine.MakeTemplate(gameObject)         an inactive template kept out of the scene (a prefab a field points at)
 //   Engine.Build(action)                    runs action the way a scene is built: Awake after all objects, then blanks
 //   Engine.LoadScene(name)                  loads a scene now (Application.LoadLevel waits for the end of the next frame)
-//   Engine.Step(n) / Engine.AdvanceSeconds(s)  runs frames at 60 per second of simulated time
+//   Engine.Step(n)                          runs n frames of 1/60 s of simulated time
 //   Engine.QueueKeys(keys...)               keys held together for one frame
 //   Engine.QueueTouch(x, y)                 a touch (and mouse button 0) down for one frame, up the next
 //   Engine.Pause(bool) / Engine.Quit()      OnApplicationPause(bool) / OnApplicationQuit to every script
@@ -89,7 +89,7 @@ namespace UnityEngine
 		public static string DataPath
 		{
 			get { return Application.dataFolder; }
-			set { Application.dataFolder = System.IO.Path.GetFullPath(value); PlayerPrefs.Unload(); }
+			set { Application.SetDataFolder(value); PlayerPrefs.Unload(); }
 		}
 
 		// ================================================================ setup
@@ -100,14 +100,10 @@ namespace UnityEngine
 			// work still in flight from the last game would post its callbacks into the new one
 			WaitForWork(10);
 			buildDepth = 0;
-			Application.ResetState();
+			Application.ResetState(); // before the destroys: the old game's log handler gets none of their logs
 			System.IO.TextWriter writer = LogWriter;
 			LogWriter = null;
-			try
-			{
-				foreach (GameObject go in new List<GameObject>(objects))
-					if (!go.isDestroyed && go.transformField.parentField == null) SafeDestroy(go);
-			}
+			try { DestroyAllRoots(); }
 			finally { LogWriter = writer; }
 			objects = new List<GameObject>();
 			behaviours = new List<MonoBehaviour>();
@@ -132,15 +128,20 @@ namespace UnityEngine
 			Time.ResetClock();
 			Input.ResetState();
 			Random.InitState(DefaultRandomSeed);
-			Application.ResetState();
 			PlayerPrefs.Unload();
 			Resources.ResetState();
 			Screen.ResetState();
 		}
 
-		static void SafeDestroy(GameObject go)
+		static void SafeDestroy(Object o)
 		{
-			try { DestroyNow(go); } catch (Exception e) { Debug.LogException(e); }
+			try { DestroyNow(o); } catch (Exception e) { Debug.LogException(e); }
+		}
+
+		static void DestroyAllRoots()
+		{
+			foreach (GameObject go in new List<GameObject>(objects))
+				if (!go.isDestroyed && go.transformField.parentField == null) SafeDestroy(go);
 		}
 
 		public static void RegisterScene(string name, Action builder) { scenes[name] = builder; }
@@ -470,7 +471,8 @@ namespace UnityEngine
 			return () => SendLifeCycle(mb, name);
 		}
 
-		static void RunFn(Action fn)
+		/// <summary>Runs fn as the engine runs a script or an event: an exception is logged, not thrown.</summary>
+		public static void RunFn(Action fn)
 		{
 			try { fn(); }
 			catch (Exception e) { Debug.LogException(e); }
@@ -487,8 +489,7 @@ namespace UnityEngine
 		{
 			Broadcast("OnApplicationQuit");
 			PlayerPrefs.Save();
-			foreach (GameObject go in new List<GameObject>(objects))
-				if (!go.isDestroyed && go.transformField.parentField == null) SafeDestroy(go);
+			DestroyAllRoots();
 			QuitRequested = true;
 		}
 
@@ -504,14 +505,6 @@ namespace UnityEngine
 		public static void Step(int n = 1)
 		{
 			for (int i = 0; i < n; i++) Frame();
-		}
-
-		/// <summary>Runs frames at 60 per second of simulated time (at least one when seconds > 0).</summary>
-		public static void AdvanceSeconds(double seconds)
-		{
-			int n = (int)Math.Round(seconds * FramesPerSecond);
-			if (n < 1 && seconds > 0) n = 1;
-			Step(n);
 		}
 
 		static void Frame()
@@ -703,14 +696,9 @@ namespace UnityEngine
 			pendingDestroy = new List<KeyValuePair<Object, double>>();
 			foreach (var p in list)
 			{
-				if (p.Value <= now + Epsilon) DestroyNowSafe(p.Key);
+				if (p.Value <= now + Epsilon) SafeDestroy(p.Key);
 				else pendingDestroy.Add(p);
 			}
-		}
-
-		static void DestroyNowSafe(Object o)
-		{
-			try { DestroyNow(o); } catch (Exception e) { Debug.LogException(e); }
 		}
 
 		internal static void DestroyNow(Object obj)
@@ -793,9 +781,6 @@ namespace UnityEngine
 			}
 			return true;
 		}
-
-		/// <summary>True when callbacks from other threads wait for the next frame.</summary>
-		public static bool HasMainThreadWork { get { return !mainThreadQueue.IsEmpty; } }
 
 		static void DrainMainThreadQueue()
 		{

@@ -20,7 +20,6 @@ namespace UnityEngine.Events
 			if (i >= 0) listeners.RemoveAt(i);
 		}
 		protected Delegate[] Snapshot() { return Listeners.ToArray(); }
-		public void RemoveAllListeners() { Listeners.Clear(); }
 	}
 
 	[Serializable]

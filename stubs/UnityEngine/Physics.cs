@@ -228,7 +228,6 @@ namespace UnityEngine
 		}
 		float? aspectSet;
 
-		public Vector3 ScreenToWorldPoint(Vector3 p) { return new Vector3(p.x, p.y, transform.position.z + p.z); }
 		public Vector3 WorldToScreenPoint(Vector3 p) { return new Vector3(p.x, p.y, p.z - transform.position.z); }
 		/// <summary>A ray from the screen point on the camera's plane, looking along +z.</summary>
 		public Ray ScreenPointToRay(Vector3 p) { return new Ray(new Vector3(p.x, p.y, transform.position.z), Vector3.forward); }

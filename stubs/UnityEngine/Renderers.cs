@@ -11,7 +11,6 @@ namespace UnityEngine
 			get { if (materialField == null) materialField = new Material { name = name }; return materialField; }
 			set { materialField = value; }
 		}
-		public int sortingOrder { get; set; }
 	}
 
 	public class SpriteRenderer : Renderer

@@ -133,13 +133,11 @@ namespace UnityEngine
 		public void Rotate(Vector3 eulers) { localRotationField = localRotationField * Quaternion.Euler(eulers); }
 	}
 
-	/// <summary>A UI transform. Plain maths: anchoredPosition is the local x/y; rect is sizeDelta around the pivot.</summary>
+	/// <summary>A UI transform. Plain maths: anchoredPosition is the local x/y; rect is sizeDelta around the centre (the pivot).</summary>
 	public sealed class RectTransform : Transform
 	{
 		[NonSerialized] internal Vector2 sizeDeltaField = new Vector2(100, 100);
-		[NonSerialized] internal Vector2 anchorMinField = new Vector2(0.5f, 0.5f);
 		[NonSerialized] internal Vector2 anchorMaxField = new Vector2(0.5f, 0.5f);
-		[NonSerialized] internal Vector2 pivotField = new Vector2(0.5f, 0.5f);
 
 		internal RectTransform() { }
 
@@ -148,8 +146,7 @@ namespace UnityEngine
 			base.CopyPlaceFrom(o);
 			if (o is RectTransform r)
 			{
-				sizeDeltaField = r.sizeDeltaField; anchorMinField = r.anchorMinField;
-				anchorMaxField = r.anchorMaxField; pivotField = r.pivotField;
+				sizeDeltaField = r.sizeDeltaField; anchorMaxField = r.anchorMaxField;
 			}
 		}
 
@@ -159,12 +156,10 @@ namespace UnityEngine
 			set { localPositionField = new Vector3(value.x, value.y, localPositionField.z); }
 		}
 		public Vector2 sizeDelta { get { return sizeDeltaField; } set { sizeDeltaField = value; } }
-		public Vector2 anchorMin { get { return anchorMinField; } set { anchorMinField = value; } }
 		public Vector2 anchorMax { get { return anchorMaxField; } set { anchorMaxField = value; } }
-		public Vector2 pivot { get { return pivotField; } set { pivotField = value; } }
 		public Rect rect
 		{
-			get { return new Rect(-pivotField.x * sizeDeltaField.x, -pivotField.y * sizeDeltaField.y, sizeDeltaField.x, sizeDeltaField.y); }
+			get { return new Rect(-0.5f * sizeDeltaField.x, -0.5f * sizeDeltaField.y, sizeDeltaField.x, sizeDeltaField.y); }
 		}
 	}
 }

@@ -20,7 +20,6 @@ namespace UnityEngine.EventSystems
 {
 	public class UIBehaviour : MonoBehaviour
 	{
-		public virtual bool IsActive() { return isActiveAndEnabled; }
 	}
 }
 
@@ -57,8 +56,6 @@ namespace UnityEngine.UI
 	public class Image : Graphic
 	{
 		public Sprite sprite { get; set; }
-		public float fillAmount { get { return fill; } set { fill = Mathf.Clamp01(value); } }
-		float fill = 1f;
 	}
 
 	public class Selectable : UIBehaviour
@@ -168,12 +165,10 @@ namespace UnityEngine.UI
 
 	public class VerticalLayoutGroup : LayoutGroup
 	{
-		public float spacing { get; set; }
 	}
 
 	public class GridLayoutGroup : LayoutGroup
 	{
-		public Vector2 cellSize { get; set; } = new Vector2(100, 100);
 		public int constraintCount { get; set; } = 2;
 	}
 
