@@ -828,7 +828,7 @@ public class CountryModel : Singleton<CountryModel>, ISavableGlobal {
             var now = GHTime.currentTimeUTC;
             var cycleEnd = new DateTime(now.Year, now.Month, now.Day, ServerVarsModel.warEndHour, 9, 0);
             int delta = 7;
-            if (cycleEnd.DayOfWeek != (DayOfWeek)ServerVarsModel.warEndDayOfWeek)
+            if (cycleEnd.DayOfWeek != (DayOfWeek)ServerVarsModel.warEndDayOfWeek || cycleEnd > now)
                 delta = ((ServerVarsModel.warEndDayOfWeek - (int)cycleEnd.DayOfWeek) + 7) % 7;
             nextWarEndTime = cycleEnd.AddDays(delta);
         }

@@ -236,12 +236,14 @@ public class Jobs13to17Tests : IDisposable
 		try
 		{
 			// The war's day (Sunday) before and after its end at 12:09, and midweek.
-			foreach (string utc in new[] { "2026-12-13T10:00:00", "2026-12-13T13:00:00", "2026-12-16T08:00:00" })
+			foreach (string[] at in new[] { new[] { "2026-12-13T10:00:00", "2026-12-13T12:09:00" }, new[] { "2026-12-13T13:00:00", "2026-12-20T12:09:00" }, new[] { "2026-12-16T08:00:00", "2026-12-20T12:09:00" } })
 			{
+				string utc = at[0];
 				offset.SetValue(null, DateTime.Parse(utc) - DateTime.UtcNow);
 				DateTime now = GHTime.currentTimeUTC;
 				C.lastWarViewed = now.AddMinutes(-1);
 				C.SetWarEndsAt(DateTime.MaxValue);
+				Assert.Equal(DateTime.Parse(at[1]), C.nextWarEndTime);
 				Assert.False(C.needToShowWarResults, utc);
 				C.lastWarViewed = now.AddDays(-8);
 				C.SetWarEndsAt(DateTime.MaxValue);
