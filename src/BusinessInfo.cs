@@ -242,8 +242,8 @@ public class BusinessInfo
 	public double RefreshCurrentPPS()
 	{
 		// Profit rate is level times base profit times every bonus that applies. Level 0 therefore
-		// gives 0. The speed bonus is included because GetCurrentProfit multiplies by
-		// baseDuration, not by the shortened cycle.
+		// gives 0. The speed bonus is included: GetCurrentProfit pays this rate over the
+		// shortened cycle.
 		_currentPPS = (int)_level * baseProfit * Singleton<BonusModel>.instance.GetBonus(BonusType.AllProfit) * Singleton<BonusModel>.instance.GetBonus(BonusType.AllBusinessProfit) * Singleton<BonusModel>.instance.GetBonus(businessBonusType) * Singleton<BonusModel>.instance.GetBonus(BonusType.AllBusinessSpeed);
 		return _currentPPS;
 	}
@@ -349,8 +349,8 @@ public class BusinessInfo
 
 	public double GetCurrentProfit()
 	{
-		// Profit per collection is the per-second rate times the base cycle length.
-		return currentPPS * (double)baseDuration;
+		// Profit per collection is the per-second rate times the cycle the speed bonus shortens.
+		return currentPPS * (double)baseDuration / Singleton<BonusModel>.instance.GetBonus(BonusType.AllBusinessSpeed);
 	}
 
 	private void ResetCollectTime()

@@ -287,10 +287,10 @@ public class FairyController : Singleton<FairyController>
 	
 	IEnumerator WaitForVideoFinished(FairyBonusInfo fairyBonusInfo, FairyVideoPanel sender)
 	{
-		AdsModel.instance.ShowFairyVideo();
-		// Cleared after starting the video, so a watched event raised synchronously inside
-		// ShowFairyVideo would be lost and the wait would run to the timeout.
+		// Cleared before starting the video, so a watched event raised at once inside
+		// ShowFairyVideo is kept.
 		adsWatched = false;
+		AdsModel.instance.ShowFairyVideo();
 		var screenID = ScreenBlocker.Add(ServerVarsModel.videoWaitTime, true);
 		float currentTime =0;
 		// Polls once per second until the video is reported watched or videoWaitTime passes; the

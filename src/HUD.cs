@@ -76,13 +76,17 @@ public class HUD :  Singleton<HUD> {
 	}
 
 	/// <summary>
-	/// Runs on every game load, but the menu scroll list is filled only once; a second
-	/// PopulateScrollList call would run again for each later load.
+	/// Runs on every game load, but the menu scroll list is filled and the fairy list shifted only
+	/// once; doing either again would repeat it for each later load.
 	/// </summary>
 	void GameLoadedHandler(bool isNewGame, bool isNewWorld) {
 		if(!hasPopulated) {
 			menuBar.PopulateScrollList();
 			hasPopulated = true;
+			// set fairy notification pos
+			Vector2 anchoredPos = fairyNotificationScrollList.GetComponent<RectTransform>().anchoredPosition;
+			// Shifts the fairy list down by the camera height difference.
+			fairyNotificationScrollList.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPos.x, anchoredPos.y - GetYDifference());
 		}
 		RefreshMoneyText();
 		RefreshCountryFlag();
@@ -90,11 +94,6 @@ public class HUD :  Singleton<HUD> {
 		if(GameModel.isTestMode) {
 			GHTool.CheckForRaycastOption(gameObject);
 		}
-		// set fairy notification pos
-		Vector2 anchoredPos = fairyNotificationScrollList.GetComponent<RectTransform>().anchoredPosition;
-		// Shifts the fairy list down by the camera height difference on every load, so the offsets
-		// add up if this handler fires more than once.
-		fairyNotificationScrollList.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPos.x, anchoredPos.y - GetYDifference());
 	}
 
 	public void RefreshCountryFlag() {

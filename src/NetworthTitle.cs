@@ -38,7 +38,7 @@ public class NetworthTitle : MonoBehaviour
             {
                 num3 = 1.0;
             }
-            num = num5 / num3;
+            num = num5 / (num3 - num4);
             if (num > 1.0)
             {
                 num = 1.0;

@@ -237,9 +237,9 @@ public class PlayerModel : Singleton<PlayerModel>, ISavableLocal
 
 	public double GetCritialAmount()
 	{
-		// Note the final factor multiplies by critMinMult rather than adding it. Example: profit
-		// 10, roll 0.5, min 2, max 4 gives 10*0.5*2*2 = 20.
-		return (double)currentProfit * UnityEngine.Random.value * (critMaxMult - critMinMult) * critMinMult;
+		// Between critMinMult and critMaxMult times the profit. Example: profit 10, roll 0.5, min 2,
+		// max 4 gives 10*(0.5*2+2) = 30.
+		return (double)currentProfit * (UnityEngine.Random.value * (critMaxMult - critMinMult) + critMinMult);
 	}
 
 	/// <summary>

@@ -81,10 +81,8 @@ public class TechCardAnimationScript : MonoBehaviour {
 	
 	void PlayAnimation(string animation, LWFAnimationClipType type = LWFAnimationClipType.PlayOnce)
 	{
-		// The type argument is ignored; every clip is requested as PlayOnce, including the
-		// CardLoop calls.
-		techCardSprite.PlayAnimation(animation, LWFAnimationClipType.PlayOnce);
-		playerLWF.PlayAnimation(animation, LWFAnimationClipType.PlayOnce);
+		techCardSprite.PlayAnimation(animation, type);
+		playerLWF.PlayAnimation(animation, type);
 	}
 	
 	public void Init(int techCardId, bool showAnimation = true)

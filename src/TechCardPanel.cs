@@ -59,11 +59,12 @@ public class TechCardPanel : MonoBehaviour
 
 
 	/// <summary>
-	/// Only reveals the grid once the first card arrives; it never hides it again, since the
-	/// received count is not expected to drop back to zero.
+	/// Refreshes the card count. Only reveals the grid once the first card arrives; it never hides
+	/// it again, since the received count is not expected to drop back to zero.
 	/// </summary>
 	private void TechCardChangedHandler( TechInfo iTechInfo )
 	{
+		totalCardsText.text = GHTool.ReplaceStringInString(LocalizationModel.GetLocalizedString("TOTAL_CARDS"), "[XXX]", Singleton<TechModel>.instance.techCardReceivedCount + "");
 		if( Singleton<TechModel>.instance.techCardReceivedCount > 0 )
 		{
 			scrollRect.vertical = true;

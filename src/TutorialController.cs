@@ -188,11 +188,12 @@ public class TutorialController : Singleton<TutorialController>, ISavableGlobal
 				break;
 			}
 		}
-		// Without a match the finger is removed but runningTutorial stays true and
-		// hasDoneBusinessTutorial stays false.
+		// Without a match the finger is removed, the lock released and hasDoneBusinessTutorial
+		// stays false.
 		if (selectedListItem == null)
 		{
 			Debug.LogError("Couldn't find correct busienss list item!");
+			this.runningTutorial = false;
 			Destroy(this.tutorialFinger);
 			yield break;
 		}

@@ -96,6 +96,7 @@ public class Jobs13to17Tests : IDisposable
 		TechModel tm = TechModel.instance;
 		Assert.Equal(5, tm.techCardReceivedCount);
 		Assert.Equal(500, (int)IAPModel.instance.diamondSpentServer);
+		Assert.Equal("Cards: 5", Shown(g, "TechPanel/totalCardsText"));
 		Assert.Contains("NewTechsPanel(Clone)/collectButton [button]", g.Run("screen"));
 		Run(g, "click collectButton|wait 3");
 		int first = tm.allOwnedTechCards.Keys.First();

@@ -184,15 +184,34 @@ public class Jobs1to6Tests
 	}
 
 	[Fact]
+	public void BusinessPaysItsRatePerSecond_OverTheCycleTheSpeedBonusShortens()
+	{
+		Commands g = TestGame.Named(900, testMode: true);
+		g.Run("click BusinessTab");
+		g.Run("wait 1");
+		g.Run("click BusinessRow(Clone)#3/upgradeButton");
+		g.Run("key LeftAlt+Alpha1");
+		BusinessInfo b = BusinessModel.instance.GetBusinessInfo(BusinessID.Business3);
+		g.Run("wait 2.6");
+		g.Run("click BusinessRow(Clone)#3/infoButton");
+		Assert.Equal(160, b.currentPPS, 6);
+		Assert.Equal(160 * 2.5, P.money, 6);
+	}
+
+	[Fact]
 	public void CriticalTap_PaysTheCritAmountItShows_ThePlayerFetchesTheBag()
 	{
 		Commands g = Named();
 		BonusModel.instance.ModifyBonus(BonusType.CritChance, 100);
-		g.Run("tap");
-		double gain = P.money;
-		Assert.InRange(gain, 0.001, 1 * (10 - 3) * 3);
-		Assert.Equal("$" + gain.ShowDoubleInShortString(), PC.criticalTapQueue.GetSpawned().collectAmountText.text);
-		Assert.Equal(1, AchievementModel.instance.statsAccuCritical);
+		for (int i = 0; i < 20; i++)
+		{
+			double before = P.money;
+			g.Run("tap");
+			Assert.InRange(P.money - before, 3, 10);
+			if (i == 0) Assert.Equal("$" + ((double)P.money).ShowDoubleInShortString(), PC.criticalTapQueue.GetSpawned().collectAmountText.text);
+			g.Run("wait 0.1");
+		}
+		Assert.Equal(20, AchievementModel.instance.statsAccuCritical);
 		g.Run("wait 5");
 		Assert.True(AllMoneyGone());
 	}
