@@ -149,7 +149,18 @@ public class Jobs23to26Tests
 		Assert.Equal("收益 / 點擊", Shown(g, "PlayerStats/profitPerTapTitle"));
 		Assert.Equal("歡迎", Shown(g, "NameInputPanel(Clone)/title"));
 		Assert.Equal("購買", Shown(g, "BusinessRow(Clone)/upgradeButton/label"));
-		for (int i = 0; i < 15; i++) { g.Run("key `"); g.Run("wait 0.1"); }
+		System.Collections.Generic.HashSet<string> titles = new System.Collections.Generic.HashSet<string>();
+		for (int i = 0; i < 15; i++)
+		{
+			titles.Add(Shown(g, "PlayerStats/profitPerTapTitle"));
+			Assert.NotNull(Shown(g, "NameInputPanel(Clone)/title"));
+			Assert.NotNull(Shown(g, "BusinessRow(Clone)/upgradeButton/label"));
+			g.Run("key `");
+			g.Run("wait 0.1");
+		}
+		Assert.DoesNotContain(null, titles);
+		Assert.Equal(15, titles.Count);
+		Assert.Contains("Gewinn / Tippen", titles);
 		Assert.Equal(Language.English, LocalizationModel.currentLanguage);
 		Assert.Equal("Profit / tap", Shown(g, "PlayerStats/profitPerTapTitle"));
 		Assert.Equal("Welcome", Shown(g, "NameInputPanel(Clone)/title"));
