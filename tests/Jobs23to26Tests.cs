@@ -190,6 +190,8 @@ public class Jobs23to26Tests
 			Assert.Contains(Engine.OpenedURLs, u => u.StartsWith("https://play.google.com/store/apps/details?id="));
 
 			File.WriteAllText(vars, original.Replace("\"needToShowStartMessage\",\"Google\":\"false\"", "\"needToShowStartMessage\",\"Google\":\"true\"").Replace("\"startMessageTitle\",\"Google\":\"\"", "\"startMessageTitle\",\"Google\":\"News\""));
+			// a start is a new process: no strings loaded yet
+			typeof(LocalizationModel).GetField("localizations", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 			g = Start(d, false, server.Url);
 			g.Run("wait 1");
 			Assert.Equal("PROFIT_PER_TAP", Shown(g, "PlayerStats/profitPerTapTitle"));
