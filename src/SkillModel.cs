@@ -16,7 +16,8 @@ using System.Collections.Generic;
 /// SuperTap: tap profit factor (BonusType.TapProfit, read by PlayerModel).
 /// MakeItRain(Fairy): minutes of total business profit rained down in money bags, at least the
 /// server's default amount.
-/// DoubleProfitVideo: all profit factor (BonusType.AllProfit).
+/// DoubleProfitVideo: all profit factor (BonusType.AllProfit). An instant skill: its factor lasts
+/// through its cooldown, so the perk is OnCooldown, and can't be bought again, while it runs.
 /// ResetSkillCooldown: clears the cooldowns of the five player skills.
 ///
 /// The player skills are saved with the world (its unlockables unlock and upgrade them), the other
@@ -148,7 +149,7 @@ public class SkillModel : Singleton<SkillModel>, ISavableGlobal, ISavableLocal
 	{
 		foreach (SkillInfo skillInfo in allSkillInfos.Values)
 		{
-			if (skillInfo.status == SkillStatus.Active)
+			if (skillInfo.status == SkillStatus.Active || (skillInfo.status == SkillStatus.OnCooldown && skillInfo.duration <= 0))
 			{
 				ApplyLastingEffect(skillInfo);
 			}
@@ -181,6 +182,10 @@ public class SkillModel : Singleton<SkillModel>, ISavableGlobal, ISavableLocal
 				}
 				else
 				{
+					if (skillInfo.duration <= 0)
+					{
+						RemoveLastingEffect(skillInfo);
+					}
 					RaiseStatusChanged(skillInfo);
 				}
 			}
@@ -313,10 +318,16 @@ public class SkillModel : Singleton<SkillModel>, ISavableGlobal, ISavableLocal
 		}
 	}
 
+	/// <summary>
+	/// An instant skill keeps its factor until its cooldown is over.
+	/// </summary>
 	private void EndSkill(SkillInfo skillInfo)
 	{
-		RemoveLastingEffect(skillInfo);
 		skillInfo.Deactivate();
+		if (skillInfo.duration > 0 || skillInfo.status == SkillStatus.Ready)
+		{
+			RemoveLastingEffect(skillInfo);
+		}
 		RaiseStatusChanged(skillInfo);
 	}
 
@@ -488,7 +499,6 @@ public class SkillModel : Singleton<SkillModel>, ISavableGlobal, ISavableLocal
 				break;
 			case SkillID.DoubleProfitVideo:
 				amount = 2;
-				duration = 4 * Constant.SECOND_IN_HOUR;
 				cooldown = 4 * Constant.SECOND_IN_HOUR;
 				break;
 			case SkillID.BurstCashFairy:

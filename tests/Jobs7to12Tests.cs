@@ -104,6 +104,12 @@ public class Jobs7to12Tests
 		Assert.Equal(2, Bonus(BonusType.AllProfit));
 		Assert.Equal(2, (double)P.currentProfit);
 		Assert.Equal(150, (int)Iap.diamondSpentLocal);
+		g.Run("wait 2");
+		Assert.Equal("03:59:58", Shown(g, "DoubleProfitPerk/activatedTimerText"));
+		Assert.DoesNotContain("DoubleProfitPerk/buyButton", g.Run("screen"));
+		Away(g, 4 * 3600);
+		Assert.Contains("DoubleProfitPerk/buyButton", g.Run("screen"));
+		Assert.Equal(1, Bonus(BonusType.AllProfit));
 
 		Sk.UpgradeSkill(SkillID.BurstCash, 1);
 		Sk.ActivateSkill(SkillID.BurstCash);
