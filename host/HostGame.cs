@@ -36,6 +36,7 @@ public static class HostGame
 		}
 		ServerRequest.baseUrl = options.Server ?? Server.Url;
 		GameModel.isTestMode = options.TestMode;
+		GHPlugin.bundleIdentifier = GameModel.bundleIdentifier;
 		Engine.RegisterScene("LoadingScene", BuildLoadingScene);
 		Engine.RegisterScene("PlayScene", PlayScene.Build);
 		Engine.LoadScene("LoadingScene");

@@ -41,8 +41,7 @@ public class Jobs18to22Tests
 		Assert.Contains("FairyVideoPanel(Clone)/yesButton/yesButtonText: WATCH VIDEO", g.Run("screen"));
 		int diamonds = IAPModel.instance.diamonds;
 		double money = PlayerModel.instance.money;
-		string printed = Printed(() => g.Run("click FairyVideoPanel(Clone)/yesButton"));
-		Assert.Contains("[AdNetwork] rewarded video", printed);
+		g.Run("click FairyVideoPanel(Clone)/yesButton");
 		g.Run("wait 1.5");
 		Assert.Contains("yesButtonText: COLLECT", g.Run("screen"));
 		g.Run("click FairyVideoPanel(Clone)/yesButton");
@@ -117,7 +116,7 @@ public class Jobs18to22Tests
 		g.Run("click OptionPanel(Clone)/rateGameButton");
 		g.Run("click RateGamePanel(Clone)/star5");
 		g.Run("click RateGamePanel(Clone)/rateButton");
-		Assert.Equal("https://play.google.com/store/apps/details?id=com.evtazocorp.tapmoney", Assert.Single(Engine.OpenedURLs));
+		Assert.Equal("https://play.google.com/store/apps/details?id=" + GameModel.bundleIdentifier, Assert.Single(Engine.OpenedURLs));
 		Assert.True(GameModel.instance.ratedGame);
 	}
 

@@ -12,10 +12,13 @@ public static class TestGame
 		return dir;
 	}
 
+	/// <summary>Seeded before the first frame: the tests' crits and fairies roll the same each run.</summary>
 	public static Commands Start(string dataFolder = null, bool testMode = false)
 	{
 		Engine.LogWriter = null;
-		return HostGame.Start(new HostOptions { DataPath = dataFolder ?? NewDataFolder(), TestMode = testMode });
+		Commands g = HostGame.Start(new HostOptions { DataPath = dataFolder ?? NewDataFolder(), TestMode = testMode });
+		UnityEngine.Random.InitState(12345);
+		return g;
 	}
 
 	/// <summary>What screen shows at the first path ending with end (null when none).</summary>

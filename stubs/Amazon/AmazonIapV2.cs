@@ -84,7 +84,7 @@ namespace com.amazon.device.iap.cpt
 			{
 				foreach (string sku in input.Skus)
 				{
-					products[sku] = new ProductData { Price = "$0.99" };
+					products[sku] = new ProductData { Price = "" }; // no store price: the game shows its own
 				}
 			}
 			GetProductDataResponse response = new GetProductDataResponse { Status = "SUCCESSFUL", ProductDataMap = products };

@@ -1,7 +1,7 @@
 // Stand-in for BestHTTP (namespace BestHTTP): HTTPRequest, HTTPMethods, HTTPResponse and the
 // finished callback. It hands on to System.Net.Http.HttpClient; the callback runs on the engine
 // stand-in's frame loop (the main thread). A request that gets no answer (no connection, time-out)
-// reaches the callback as a failed response: IsSuccess false, StatusCode 0, Message set.
+// reaches the callback with no response (null).
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -57,7 +57,7 @@ namespace BestHTTP
 
 		async Task Run()
 		{
-			HTTPResponse response;
+			HTTPResponse response = null;
 			try
 			{
 				using (HttpRequestMessage message = BuildMessage())
@@ -67,9 +67,8 @@ namespace BestHTTP
 					response = new HTTPResponse((int)answer.StatusCode, answer.ReasonPhrase ?? string.Empty, data);
 				}
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
-				response = new HTTPResponse(0, e.GetBaseException().Message, new byte[0]);
 			}
 			try
 			{
@@ -121,7 +120,6 @@ namespace BestHTTP
 			this.data = data;
 		}
 
-		/// <summary>0 when no answer came.</summary>
 		public int StatusCode { get; private set; }
 		public string Message { get; private set; }
 		/// <summary>A 2xx answer.</summary>

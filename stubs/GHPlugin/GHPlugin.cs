@@ -1,11 +1,12 @@
 // Stand-in for the game's native device plug-in (GHPlugin): immersive mode does nothing, local
-// notifications are printed instead of scheduled, and the bundle identifier is answered.
+// notifications are printed instead of scheduled, and the bundle identifier the start hands it
+// (GameModel.bundleIdentifier) is answered.
 using System;
 
 public static class GHPlugin
 {
-	/// <summary>The game's bundle identifier (GameModel.bundleIdentifier).</summary>
-	const string bundleIdentifier = "com.evtazocorp.tapmoney";
+	/// <summary>The installed app's bundle identifier, as the device knows it; set by the start.</summary>
+	public static string bundleIdentifier;
 
 	public static void TriggerImmersiveMode()
 	{

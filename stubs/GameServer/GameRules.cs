@@ -394,19 +394,28 @@ internal sealed class GameRules
 	}
 
 	/// <summary>
-	/// Draws non-golden cards, as the client's own prestige draw, and gives them to the player.
+	/// Draws non-golden cards, as the client's own prestige draw, and gives them to the player (a
+	/// war's cards wait for its result to hand them over: give false).
 	/// </summary>
-	List<int> Draw(PlayerRecord player, int count)
+	List<int> Draw(PlayerRecord player, int count, bool give = true)
 	{
 		List<int> pool = Docs.NonGoldenTechCards();
 		List<int> drawn = new List<int>();
 		for (int i = 0; i < count; i++) {
-			int id = pool[random.Next(pool.Count)];
-			drawn.Add(id);
+			drawn.Add(pool[random.Next(pool.Count)]);
+		}
+		if (give) {
+			Give(player, drawn);
+		}
+		return drawn;
+	}
+
+	void Give(PlayerRecord player, List<int> cards)
+	{
+		foreach (int id in cards) {
 			player.Cards[id] = player.Cards.GetValueOrDefault(id) + 1;
 		}
 		dirty = true;
-		return drawn;
 	}
 
 	Dictionary<string, object> TechCardList(Call call)
@@ -555,7 +564,7 @@ internal sealed class GameRules
 
 	/// <summary>
 	/// The result of the last finished war; 404 while one is being calculated or none has ended.
-	/// The war's tech cards are listed once (they are already the player's on the server).
+	/// The war's tech cards become the player's when this hands them over, once.
 	/// </summary>
 	Dictionary<string, object> WarResult(Call call)
 	{
@@ -569,8 +578,8 @@ internal sealed class GameRules
 		List<int> cards = new List<int>();
 		if (result != null && !result.Delivered) {
 			cards = result.Cards;
+			Give(player, cards);
 			result.Delivered = true;
-			dirty = true;
 		}
 		CountryRecord country = state.Country(player.Country);
 		return new Dictionary<string, object> {
@@ -634,7 +643,7 @@ internal sealed class GameRules
 			if (player.WarId == war.Id) {
 				int rank = war.Ranking.FindIndex(s => s.Country == player.Country) + 1;
 				bool medal = rank >= 1 && rank <= 3 && war.Ranking[rank - 1].Score > 0 && player.Army() > 0;
-				player.Result = new WarResultRecord { WarId = war.Id, ArmySent = player.Army(), Cards = Draw(player, medal ? 4 - rank : 0) };
+				player.Result = new WarResultRecord { WarId = war.Id, ArmySent = player.Army(), Cards = Draw(player, medal ? 4 - rank : 0, false) };
 			}
 			foreach (WorldRecord world in player.Worlds) {
 				world.ArmySent = 0;

@@ -31,7 +31,6 @@ namespace UnityEngine
 {
 	public static class Engine
 	{
-		public const int DefaultRandomSeed = 12345;
 		public const int FramesPerSecond = 60;
 
 		// --- objects ---
@@ -127,7 +126,7 @@ namespace UnityEngine
 			lock (logLock) Logs.Clear();
 			Time.ResetClock();
 			Input.ResetState();
-			Random.InitState(DefaultRandomSeed);
+			Random.InitState(new System.Random().Next());
 			PlayerPrefs.Unload();
 			Resources.ResetState();
 			Screen.ResetState();

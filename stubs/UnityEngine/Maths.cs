@@ -141,10 +141,10 @@ namespace UnityEngine
 		public override string ToString() { return "Center: " + c + ", Extents: " + e; }
 	}
 
-	/// <summary>Random numbers: Range(int, int) excludes max, Range(float, float) includes it. Seedable with InitState.</summary>
+	/// <summary>Random numbers: Range(int, int) excludes max, Range(float, float) includes it. Seeded afresh at each start; InitState seeds it.</summary>
 	public static class Random
 	{
-		static System.Random rng = new System.Random(Engine.DefaultRandomSeed);
+		static System.Random rng = new System.Random();
 
 		public static void InitState(int seed) { rng = new System.Random(seed); }
 
