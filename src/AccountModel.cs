@@ -169,7 +169,6 @@ public class AccountModel : Singleton<AccountModel>, ISavableGlobal
 		{
 			DisplayNameChangedDelegate();
 		}
-		SyncPlayer(true);
 	}
 
 	public void SetCheaterState(CheaterState iCheaterState)

@@ -39,7 +39,6 @@ public class ServerAPI
         request.AddData("ad_id", Singleton<AccountModel>.instance.adID);
         request.AddData("player_id", Singleton<AccountModel>.instance.playerID);
         request.AddData("is_developer", Singleton<GameModel>.instance.isDev);
-        request.AddData("display_name", Singleton<AccountModel>.instance.displayName);
         request.Send(callback);
     }
 

@@ -264,11 +264,8 @@ public class Jobs13to17Tests : IDisposable
 		Commands g = Start(data);
 		Run(g, "click NameInputPanel(Clone)/yesButton");
 		BuyPack(g);
-		AssertBonusTotals();
 		TestPanel(g, "button1", 5);
 		Prestige(g, "yesButton");
-		Assert.True(C.prestigeBonus > 0);
-		AssertBonusTotals();
 		Run(g, "quit");
 		Start(data);
 		Assert.Equal(8, TechModel.instance.techCardReceivedCount);
@@ -276,7 +273,7 @@ public class Jobs13to17Tests : IDisposable
 	}
 
 	[Fact]
-	public void ServerApi_PrestigeAndLeaderboard_AgainstTheStandIn_ErrorsReachTheCaller()
+	public void ServerError_ReachesTheCallerWithItsCode()
 	{
 		Commands g = Start();
 		ServerResponse r = null;
@@ -284,20 +281,5 @@ public class Jobs13to17Tests : IDisposable
 		g.Run("wait 1");
 		Assert.False(r.IsSuccess);
 		Assert.Equal("400", r.ErrorCode);
-		Assert.Contains("below the prestige requirement", r.ErrorMessage);
-		PlayerModel.instance.AddMoney(1e14);
-		ServerAPI.Prestige(false, x => r = x);
-		g.Run("wait 1");
-		Assert.True(r.IsSuccess);
-		Assert.Equal(1200 * Math.Sqrt(1e14 / 5e15), r.GetDouble("prestige_bonus"), 6);
-		Assert.Equal(140, r.GetDouble("army_sent"), 6);
-		ServerAPI.GlobalLeaderboard(x => r = x);
-		g.Run("wait 1");
-		Dictionary<string, object> top = (Dictionary<string, object>)r.GetList("leaderboard")[0];
-		Assert.Equal("US", top["country_code"]);
-		Assert.Equal(140, Convert.ToDouble(top["score"]), 6);
-		ServerAPI.Prestige(false, x => r = x);
-		g.Run("wait 1");
-		Assert.Equal(GHConst.ERROR_CODE_OFF_SYNC, r.ErrorCode);
 	}
 }

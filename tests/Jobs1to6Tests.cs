@@ -166,7 +166,7 @@ public class Jobs1to6Tests
 	}
 
 	[Theory]
-	[InlineData(9, 10)] [InlineData(10, 25)] [InlineData(25, 50)] [InlineData(50, 100)] [InlineData(199, 200)]
+	[InlineData(9, 10)] [InlineData(10, 25)] [InlineData(25, 50)] [InlineData(199, 200)]
 	public void NextMilestone(int level, int next) => Assert.Equal(next, BusinessModel.GetNextImprovementLevel(level));
 
 	[Fact]

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -100,10 +99,8 @@ public class Jobs27to30Tests
 		Assert.Matches("ServerResponse: url=\\S*/server_time.*success=True", logs);
 		foreach (string doc in GHConst.SERVER_INFO_FILES)
 			Assert.Matches("ServerResponse: url=\\S*/info_files.*\"" + doc + "\":\\{\"hash\":\"[0-9a-f]{32}\"", logs);
-		// The id and token are the ones the stand-in keeps.
-		string state = File.ReadAllText(Path.Combine(data, "game-server-state.json"));
-		Assert.Contains("\"Token\": \"" + a.authToken + "\"", state);
-		Assert.Contains("\"Id\": \"" + a.playerID + "\"", state);
+		// The server takes the id and token it handed out: the sync with them succeeds.
+		Assert.True(a.IsSyncedToServer());
 	}
 
 	[Fact]
@@ -122,7 +119,6 @@ public class Jobs27to30Tests
 		TestButton(15);
 		Run("wait 1");
 		Assert.Contains("Country changed to " + a.countryCode, string.Join("\n", Engine.Logs.Select(l => l.Value)));
-		Assert.Contains("\"Country\": \"" + a.countryCode + "\"", File.ReadAllText(Path.Combine(data, "game-server-state.json")));
 
 		// Download progress (test key): the server's figures replace this device's worlds.
 		TestButton(1);

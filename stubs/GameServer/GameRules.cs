@@ -180,12 +180,6 @@ internal sealed class GameRules
 		if (call.Token != player.Token) {
 			throw new ApiError(401, call.Token == null ? "the auth token is missing" : "wrong auth token");
 		}
-		// A display name, when a request carries one, is the player's new name.
-		string name = call.Text("display_name").Trim();
-		if (name.Length > 0 && name != player.DisplayName) {
-			player.DisplayName = name.Length > 32 ? name.Substring(0, 32) : name;
-			dirty = true;
-		}
 		return player;
 	}
 
@@ -240,8 +234,7 @@ internal sealed class GameRules
 	{
 		string adId = call.Text("ad_id");
 		PlayerRecord player = adId.Length == 0 ? null : state.Players.Values.FirstOrDefault(p => p.AdId == adId);
-		bool isNew = player == null;
-		if (isNew) {
+		if (player == null) {
 			string id = Guid.NewGuid().ToString("N");
 			player = new PlayerRecord {
 				Id = id,
@@ -254,23 +247,15 @@ internal sealed class GameRules
 			state.Players[id] = player;
 			state.Country(player.Country);
 		}
-		player.IsDeveloper = call.Bool("is_developer");
-		string name = call.Text("display_name").Trim();
-		if (name.Length > 0) {
-			player.DisplayName = name;
-		}
 		dirty = true;
 		Dictionary<string, object> answer = PlayerDocument(player, false);
 		answer["auth_token"] = player.Token;
-		answer["is_new_player"] = isNew;
 		return answer;
 	}
 
 	Dictionary<string, object> ServerStats(Call call)
 	{
-		PlayerRecord player = Player(call);
-		player.IsDeveloper = call.Bool("is_developer");
-		return PlayerDocument(player, false);
+		return PlayerDocument(Player(call), false);
 	}
 
 	/// <summary>
@@ -306,12 +291,8 @@ internal sealed class GameRules
 		Dictionary<string, object> answer = new Dictionary<string, object> {
 			["player_id"] = player.Id,
 			["country_code"] = player.Country,
-			["display_name"] = player.DisplayName,
 			["support_code"] = player.SupportCode,
 			["registered_at"] = Time(player.RegisteredAt),
-			["is_developer"] = player.IsDeveloper,
-			["server_time"] = Time(DateTime.UtcNow),
-			["war_ends_at"] = Time(state.War.EndsAt),
 			["country_bonus"] = state.Country(player.Country).Bonus(),
 			["world_count"] = player.WorldCount,
 			["tech_cards"] = CardList(player),
@@ -498,14 +479,10 @@ internal sealed class GameRules
 		dirty = true;
 
 		Dictionary<string, object> answer = new Dictionary<string, object> {
-			["world"] = w,
 			["prestige_bonus"] = world.PrestigeBonus,
 			["army_sent"] = world.ArmySent,
 			["prestige_count"] = world.PrestigeCount,
-			["net_worth"] = world.NetWorth,
 			["prestige_tech_cards"] = cards,
-			["prestige_tech_card_count"] = player.PrestigeTechCardCount,
-			["tech_cards_count"] = player.CardCount(),
 			["war_ends_at"] = Time(state.War.EndsAt),
 		};
 		AddDiamonds(player, answer, true);
@@ -527,15 +504,7 @@ internal sealed class GameRules
 				leaderboard.Add(new Dictionary<string, object> { ["top_n"] = topN, ["score"] = armies[place - 1] });
 			}
 		}
-		return new Dictionary<string, object> {
-			["leaderboard"] = leaderboard,
-			["country_code"] = player.Country,
-			["country_army_sent"] = armies.Sum(),
-			["players"] = armies.Count,
-			["army_sent"] = player.Army(),
-			["player_rank"] = armies.Count(a => a > player.Army()) + 1,
-			["war_ends_at"] = Time(state.War.EndsAt),
-		};
+		return new Dictionary<string, object> { ["leaderboard"] = leaderboard };
 	}
 
 	/// <summary>
@@ -551,15 +520,13 @@ internal sealed class GameRules
 			leaderboard.Add(new Dictionary<string, object> {
 				["country_code"] = scores[i].Country,
 				["score"] = scores[i].Score,
-				["rank"] = i + 1,
 				["gold_medals"] = country.Gold,
 				["silver_medals"] = country.Silver,
 				["bronze_medals"] = country.Bronze,
-				["country_bonus"] = country.Bonus(),
 				["multiplier"] = 1 + country.Bonus() / 100,
 			});
 		}
-		return new Dictionary<string, object> { ["leaderboard"] = leaderboard, ["war_ends_at"] = Time(state.War.EndsAt) };
+		return new Dictionary<string, object> { ["leaderboard"] = leaderboard };
 	}
 
 	/// <summary>
@@ -581,22 +548,14 @@ internal sealed class GameRules
 			Give(player, cards);
 			result.Delivered = true;
 		}
-		CountryRecord country = state.Country(player.Country);
 		return new Dictionary<string, object> {
-			["war_id"] = war.Id,
-			["war_ended_at"] = Time(war.EndsAt),
-			["war_ends_at"] = Time(state.War.EndsAt),
-			["country_code"] = player.Country,
 			["country_rank"] = index >= 0 ? index + 1 : war.Ranking.Count + 1,
 			["country_army_sent"] = index >= 0 ? war.Ranking[index].Score : 0,
-			["country_bonus"] = country.Bonus(),
-			["gold_medals"] = country.Gold,
-			["silver_medals"] = country.Silver,
-			["bronze_medals"] = country.Bronze,
+			["country_bonus"] = state.Country(player.Country).Bonus(),
 			["army_sent"] = result == null ? 0 : result.ArmySent,
 			["tech_card_rewards"] = cards,
 			["tech_cards_count"] = player.CardCount(),
-			["leaderboard"] = war.Ranking.Select((s, i) => (object)new Dictionary<string, object> { ["country_code"] = s.Country, ["score"] = s.Score, ["rank"] = i + 1 }).ToList(),
+			["leaderboard"] = war.Ranking.Select(s => (object)new Dictionary<string, object> { ["country_code"] = s.Country }).ToList(),
 		};
 	}
 
@@ -659,9 +618,6 @@ internal sealed class GameRules
 		PlayerRecord player = Player(call);
 		return new Dictionary<string, object> {
 			["purchase_valid"] = false,
-			["message"] = "billing is not rebuilt: no purchase is valid here",
-			["store"] = call.Text("store"),
-			["product"] = call.Text("product"),
 			["diamond_received_server"] = player.ReceivedServer,
 			["purchased_tech_cards"] = new List<int>(),
 			["tech_cards_count"] = player.CardCount(),

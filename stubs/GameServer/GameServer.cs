@@ -68,11 +68,6 @@ public static class GameServer
 	// Plain JSON text: only what JSON requires is escaped.
 	static readonly System.Text.Json.JsonSerializerOptions jsonOptions = new System.Text.Json.JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
-	public static RunningGameServer Start(int port, string infoDocsFolder)
-	{
-		return Start(new GameServerOptions { Port = port, InfoDocsFolder = infoDocsFolder });
-	}
-
 	public static RunningGameServer Start(GameServerOptions options)
 	{
 		GameRules rules = new GameRules(options);
@@ -104,8 +99,7 @@ public static class GameServer
 
 		app.StartAsync().GetAwaiter().GetResult();
 		string address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
-		int port = new Uri(address).Port;
-		return new RunningGameServer(app, rules, "http://127.0.0.1:" + port, port);
+		return new RunningGameServer(app, rules, "http://127.0.0.1:" + new Uri(address).Port);
 	}
 
 	static Dictionary<string, object> Error(int code, string message)
@@ -153,19 +147,17 @@ public sealed class RunningGameServer : IDisposable
 	readonly GameRules rules;
 	bool stopped;
 
-	internal RunningGameServer(WebApplication app, GameRules rules, string url, int port)
+	internal RunningGameServer(WebApplication app, GameRules rules, string url)
 	{
 		this.app = app;
 		this.rules = rules;
 		Url = url;
-		Port = port;
 	}
 
 	/// <summary>
 	/// The base address, e.g. http://127.0.0.1:5099, for ServerRequest.baseUrl.
 	/// </summary>
 	public string Url { get; private set; }
-	public int Port { get; private set; }
 
 	/// <summary>
 	/// Ends the current war now; its results follow after CalcSeconds.

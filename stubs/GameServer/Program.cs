@@ -1,7 +1,7 @@
 // The game server stand-in, as a program of its own:
-//   GameServer --port 5099 --info-docs src/Resources/InfoDocs [--state FILE] [--country US]
-//              [--war-minutes M] [--calc-seconds S] [--seed N] [--quiet]
-// It runs until Ctrl+C (or its standard input closes, with --stdin).
+//   GameServer --port 5099 --info-docs src/Resources/InfoDocs [--country US]
+//              [--war-minutes M] [--calc-seconds S]
+// It runs until Ctrl+C.
 using System;
 using System.IO;
 using System.Threading;
@@ -11,26 +11,21 @@ public static class GameServerProgram
 	static int Main(string[] args)
 	{
 		GameServerOptions options = new GameServerOptions { Port = 5099, Log = true };
-		bool untilStdinCloses = false;
 		try {
 			for (int i = 0; i < args.Length; i++) {
 				switch (args[i]) {
 					case "--port": options.Port = int.Parse(args[++i]); break;
 					case "--info-docs": options.InfoDocsFolder = args[++i]; break;
-					case "--state": options.StateFile = args[++i]; break;
 					case "--country": options.DefaultCountry = args[++i].ToUpperInvariant(); break;
 					case "--war-minutes": options.WarMinutes = double.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture); break;
 					case "--calc-seconds": options.CalcSeconds = double.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture); break;
-					case "--seed": options.Seed = int.Parse(args[++i]); break;
-					case "--quiet": options.Log = false; break;
-					case "--stdin": untilStdinCloses = true; break;
 					default: throw new ArgumentException("unknown option " + args[i]);
 				}
 			}
 		}
 		catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException) {
 			Console.Error.WriteLine(e.Message);
-			Console.Error.WriteLine("usage: GameServer --port N --info-docs DIR [--state FILE] [--country CC] [--war-minutes M] [--calc-seconds S] [--seed N] [--quiet] [--stdin]");
+			Console.Error.WriteLine("usage: GameServer --port N --info-docs DIR [--country CC] [--war-minutes M] [--calc-seconds S]");
 			return 2;
 		}
 		options.InfoDocsFolder = options.InfoDocsFolder ?? FindInfoDocs();
@@ -44,9 +39,6 @@ public static class GameServerProgram
 			ManualResetEventSlim stop = new ManualResetEventSlim();
 			Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
 			AppDomain.CurrentDomain.ProcessExit += (sender, e) => stop.Set();
-			if (untilStdinCloses) {
-				new Thread(() => { while (Console.In.ReadLine() != null) { } stop.Set(); }) { IsBackground = true }.Start();
-			}
 			stop.Wait();
 		}
 		return 0;

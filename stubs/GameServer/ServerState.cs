@@ -14,9 +14,7 @@ internal sealed class PlayerRecord
 	public string Token;
 	public string AdId;
 	public string Country;
-	public string DisplayName = string.Empty;
 	public string SupportCode;
-	public bool IsDeveloper;
 	public DateTime RegisteredAt;
 	public int WorldCount = 1;
 	public WorldRecord[] Worlds = { new WorldRecord(), new WorldRecord(), new WorldRecord() };
