@@ -5,7 +5,7 @@ using System;
 
 namespace CodeStage.AntiCheat.ObscuredTypes
 {
-	public struct ObscuredInt : IEquatable<ObscuredInt>, IComparable<ObscuredInt>, IComparable, IFormattable
+	public struct ObscuredInt : IEquatable<ObscuredInt>, IFormattable
 	{
 		const int Key = 0x5A3C96E1;
 		readonly int hidden;
@@ -17,21 +17,15 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
 		public static implicit operator ObscuredInt(int value) { return new ObscuredInt(value); }
 		public static implicit operator int(ObscuredInt value) { return value.Value; }
-		public static ObscuredInt operator ++(ObscuredInt value) { return value.Value + 1; }
-		public static ObscuredInt operator --(ObscuredInt value) { return value.Value - 1; }
 
 		public bool Equals(ObscuredInt other) { return Value == other.Value; }
 		public override bool Equals(object obj) { return obj is ObscuredInt && Equals((ObscuredInt)obj); }
 		public override int GetHashCode() { return Value.GetHashCode(); }
-		public int CompareTo(ObscuredInt other) { return Value.CompareTo(other.Value); }
-		public int CompareTo(object obj) { return obj is ObscuredInt ? CompareTo((ObscuredInt)obj) : Value.CompareTo(obj); }
 		public override string ToString() { return Value.ToString(); }
-		public string ToString(string format) { return Value.ToString(format); }
-		public string ToString(IFormatProvider provider) { return Value.ToString(provider); }
 		public string ToString(string format, IFormatProvider provider) { return Value.ToString(format, provider); }
 	}
 
-	public struct ObscuredFloat : IEquatable<ObscuredFloat>, IComparable<ObscuredFloat>, IComparable, IFormattable
+	public struct ObscuredFloat : IEquatable<ObscuredFloat>, IFormattable
 	{
 		const int Key = 0x2B7D41C5;
 		readonly int hidden;
@@ -43,21 +37,15 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
 		public static implicit operator ObscuredFloat(float value) { return new ObscuredFloat(value); }
 		public static implicit operator float(ObscuredFloat value) { return value.Value; }
-		public static ObscuredFloat operator ++(ObscuredFloat value) { return value.Value + 1f; }
-		public static ObscuredFloat operator --(ObscuredFloat value) { return value.Value - 1f; }
 
 		public bool Equals(ObscuredFloat other) { return Value.Equals(other.Value); }
 		public override bool Equals(object obj) { return obj is ObscuredFloat && Equals((ObscuredFloat)obj); }
 		public override int GetHashCode() { return Value.GetHashCode(); }
-		public int CompareTo(ObscuredFloat other) { return Value.CompareTo(other.Value); }
-		public int CompareTo(object obj) { return obj is ObscuredFloat ? CompareTo((ObscuredFloat)obj) : Value.CompareTo(obj); }
 		public override string ToString() { return Value.ToString(); }
-		public string ToString(string format) { return Value.ToString(format); }
-		public string ToString(IFormatProvider provider) { return Value.ToString(provider); }
 		public string ToString(string format, IFormatProvider provider) { return Value.ToString(format, provider); }
 	}
 
-	public struct ObscuredDouble : IEquatable<ObscuredDouble>, IComparable<ObscuredDouble>, IComparable, IFormattable
+	public struct ObscuredDouble : IEquatable<ObscuredDouble>, IFormattable
 	{
 		const long Key = 0x4E91D2A7360BC85FL;
 		readonly long hidden;
@@ -69,21 +57,15 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
 		public static implicit operator ObscuredDouble(double value) { return new ObscuredDouble(value); }
 		public static implicit operator double(ObscuredDouble value) { return value.Value; }
-		public static ObscuredDouble operator ++(ObscuredDouble value) { return value.Value + 1d; }
-		public static ObscuredDouble operator --(ObscuredDouble value) { return value.Value - 1d; }
 
 		public bool Equals(ObscuredDouble other) { return Value.Equals(other.Value); }
 		public override bool Equals(object obj) { return obj is ObscuredDouble && Equals((ObscuredDouble)obj); }
 		public override int GetHashCode() { return Value.GetHashCode(); }
-		public int CompareTo(ObscuredDouble other) { return Value.CompareTo(other.Value); }
-		public int CompareTo(object obj) { return obj is ObscuredDouble ? CompareTo((ObscuredDouble)obj) : Value.CompareTo(obj); }
 		public override string ToString() { return Value.ToString(); }
-		public string ToString(string format) { return Value.ToString(format); }
-		public string ToString(IFormatProvider provider) { return Value.ToString(provider); }
 		public string ToString(string format, IFormatProvider provider) { return Value.ToString(format, provider); }
 	}
 
-	public struct ObscuredBool : IEquatable<ObscuredBool>, IComparable<ObscuredBool>, IComparable
+	public struct ObscuredBool : IEquatable<ObscuredBool>
 	{
 		const byte Key = 0xA5;
 		readonly byte hidden;
@@ -99,8 +81,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		public bool Equals(ObscuredBool other) { return Value == other.Value; }
 		public override bool Equals(object obj) { return obj is ObscuredBool && Equals((ObscuredBool)obj); }
 		public override int GetHashCode() { return Value.GetHashCode(); }
-		public int CompareTo(ObscuredBool other) { return Value.CompareTo(other.Value); }
-		public int CompareTo(object obj) { return obj is ObscuredBool ? CompareTo((ObscuredBool)obj) : Value.CompareTo(obj); }
 		public override string ToString() { return Value.ToString(); }
 	}
 

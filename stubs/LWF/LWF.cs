@@ -114,20 +114,9 @@ namespace LWF
 
 	public class ColorTransform
 	{
-		public float multiRed, multiGreen, multiBlue, multiAlpha;
-		public float addRed, addGreen, addBlue, addAlpha;
-
 		public ColorTransform(float multiRed, float multiGreen, float multiBlue, float multiAlpha,
 			float addRed, float addGreen, float addBlue, float addAlpha)
 		{
-			this.multiRed = multiRed;
-			this.multiGreen = multiGreen;
-			this.multiBlue = multiBlue;
-			this.multiAlpha = multiAlpha;
-			this.addRed = addRed;
-			this.addGreen = addGreen;
-			this.addBlue = addBlue;
-			this.addAlpha = addAlpha;
 		}
 	}
 

@@ -27,11 +27,6 @@ namespace LWF.UnityRenderer
 	{
 		TextureContext entity;
 
-		public TextureItem(TextureContext entity)
-		{
-			this.entity = entity;
-		}
-
 		public TextureContext Entity()
 		{
 			return entity;

@@ -7,15 +7,15 @@ using System.Text;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXPlayer, WindowsPlayer, IPhonePlayer, Android, LinuxPlayer }
+	public enum RuntimePlatform { OSXPlayer, WindowsPlayer, IPhonePlayer, Android }
 
 	public enum SystemLanguage
 	{
 		Chinese, Danish, Dutch, English, French, German, Italian, Japanese, Korean, Norwegian, Portuguese,
-		Russian, Spanish, Swedish, Turkish, Unknown,
+		Russian, Spanish, Swedish, Turkish,
 	}
 
-	public enum LogType { Error, Assert, Warning, Log, Exception }
+	public enum LogType { Error, Warning, Log, Exception }
 
 	public static class Application
 	{
@@ -92,26 +92,23 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		internal static double timeExact, unscaledExact;
+		internal static double timeExact;
 		static float delta;
 		static int frames;
 		static float scale = 1f;
 
-		internal static void ResetClock() { timeExact = 0; unscaledExact = 0; delta = 0; frames = 0; scale = 1f; }
+		internal static void ResetClock() { timeExact = 0; delta = 0; frames = 0; scale = 1f; }
 
 		internal static void Advance(double unscaled)
 		{
 			frames++;
 			delta = (float)(unscaled * scale);
-			unscaledExact += unscaled;
 			timeExact += unscaled * scale;
 		}
 
 		/// <summary>Simulated game time (scaled), advanced 1/60 s per frame.</summary>
 		public static float time { get { return (float)timeExact; } }
 		public static float deltaTime { get { return delta; } }
-		/// <summary>Simulated: the unscaled time of the frame loop.</summary>
-		public static float realtimeSinceStartup { get { return (float)unscaledExact; } }
 		public static int frameCount { get { return frames; } }
 		public static float timeScale
 		{
@@ -141,11 +138,8 @@ namespace UnityEngine
 		}
 
 		public static void Log(object message) { Emit(LogType.Log, message, ""); }
-		public static void Log(object message, Object context) { Emit(LogType.Log, message, ""); }
 		public static void LogWarning(object message) { Emit(LogType.Warning, message, ""); }
-		public static void LogWarning(object message, Object context) { Emit(LogType.Warning, message, ""); }
 		public static void LogError(object message) { Emit(LogType.Error, message, null); }
-		public static void LogError(object message, Object context) { Emit(LogType.Error, message, null); }
 		public static void LogException(Exception exception) { LogException(exception, null); }
 		public static void LogException(Exception exception, Object context)
 		{

@@ -11,30 +11,19 @@ namespace UnityEngine
 	public class TextAsset : Object
 	{
 		[NonSerialized] internal string textField = "";
-		[NonSerialized] internal byte[] bytesField = new byte[0];
 		public TextAsset() { }
-		public TextAsset(string text) { textField = text ?? ""; bytesField = Encoding.UTF8.GetBytes(textField); }
+		public TextAsset(string text) { textField = text ?? ""; }
 		public string text { get { return textField; } }
-		public byte[] bytes { get { return bytesField; } }
 	}
 
-	public class Texture : Object
-	{
-		public int width { get; protected set; } = 100;
-		public int height { get; protected set; } = 100;
-	}
+	public class Texture : Object { }
 
 	public class Texture2D : Texture
 	{
 		public Texture2D() { }
-		public Texture2D(int width, int height) { this.width = width; this.height = height; }
 	}
 
-	public class Sprite : Object
-	{
-		[NonSerialized] internal Rect rectField = new Rect(0, 0, 100, 100);
-		public Rect rect { get { return rectField; } }
-	}
+	public class Sprite : Object { }
 
 	public class Material : Object
 	{
@@ -122,7 +111,7 @@ namespace UnityEngine
 					}
 					else if (type == typeof(Object) || type == typeof(TextAsset))
 					{
-						result = new TextAsset { name = shortName, bytesField = File.ReadAllBytes(file), textField = ReadText(file) };
+						result = new TextAsset { name = shortName, textField = ReadText(file) };
 						break;
 					}
 				}
@@ -142,7 +131,7 @@ namespace UnityEngine
 		{
 			Object o;
 			if (type == typeof(Sprite)) o = new Sprite();
-			else if (type == typeof(Texture)) o = new Texture2D(100, 100);
+			else if (type == typeof(Texture)) o = new Texture2D();
 			else if (type == typeof(TextAsset)) o = new TextAsset("");
 			else o = (Object)Activator.CreateInstance(type, true);
 			o.name = name;

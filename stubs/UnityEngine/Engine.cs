@@ -71,8 +71,6 @@ namespace UnityEngine
 		internal static bool IsMainThread { get { return Thread.CurrentThread.ManagedThreadId == mainThreadId; } }
 		internal static readonly object logLock = new object();
 
-		/// <summary>True while a frame runs.</summary>
-		public static bool InFrame { get; private set; }
 		/// <summary>Set by Application.Quit.</summary>
 		public static bool QuitRequested { get; internal set; }
 
@@ -121,7 +119,6 @@ namespace UnityEngine
 			coroutines = new List<Coroutine>();
 			mainThreadQueue = new ConcurrentQueue<Action>();
 			Interlocked.Exchange(ref pendingWork, 0);
-			InFrame = false;
 			QuitRequested = false;
 			lock (logLock) Logs.Clear();
 			Time.ResetClock();
@@ -226,7 +223,7 @@ namespace UnityEngine
 			Build(builder);
 		}
 
-		/// <summary>Application.LoadLevel / SceneManager.LoadScene: the load happens at the end of the (next) frame.</summary>
+		/// <summary>Application.LoadLevel: the load happens at the end of the (next) frame.</summary>
 		internal static void RequestSceneLoad(string name) { pendingScene = name; }
 
 		// ================================================================ registry
@@ -508,21 +505,16 @@ namespace UnityEngine
 
 		static void Frame()
 		{
-			InFrame = true;
-			try
-			{
-				Time.Advance(1.0 / FramesPerSecond);
-				Input.NextFrame();
-				DrainMainThreadQueue();
-				RunStarts();
-				RunUpdates(false);
-				Physics.StepBodies(Time.deltaTime);
-				RunInvokes();
-				ResumeCoroutines();
-				RunUpdates(true);
-				ProcessDestroys();
-			}
-			finally { InFrame = false; }
+			Time.Advance(1.0 / FramesPerSecond);
+			Input.NextFrame();
+			DrainMainThreadQueue();
+			RunStarts();
+			RunUpdates(false);
+			Physics.StepBodies(Time.deltaTime);
+			RunInvokes();
+			ResumeCoroutines();
+			RunUpdates(true);
+			ProcessDestroys();
 			if (pendingScene != null)
 			{
 				string s = pendingScene;
@@ -570,13 +562,6 @@ namespace UnityEngine
 			foreach (InvokeEntry e in invokes)
 				if (e.target == (object)mb && (method == null || e.method == method)) e.cancelled = true;
 			invokes.RemoveAll(e => e.cancelled);
-		}
-
-		internal static bool IsInvoking(MonoBehaviour mb, string method)
-		{
-			foreach (InvokeEntry e in invokes)
-				if (!e.cancelled && e.target == (object)mb && (method == null || e.method == method)) return true;
-			return false;
 		}
 
 		const double Epsilon = 1e-6;

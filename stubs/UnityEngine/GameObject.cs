@@ -24,7 +24,6 @@ namespace UnityEngine
 		public int layer;
 		public string tag = "Untagged";
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, null) { }
 		public GameObject(string name, params Type[] components)
 		{
@@ -64,8 +63,6 @@ namespace UnityEngine
 			Engine.ActiveChanged(this, before);
 		}
 
-		public bool CompareTag(string t) { return tag == t; }
-
 		// --- components ---
 		public Component AddComponent(Type type)
 		{
@@ -77,8 +74,6 @@ namespace UnityEngine
 				return null;
 			}
 			if (type.Namespace == "UnityEngine.UI") MakeRectTransform();
-			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-				if (req.required != null && GetComponent(req.required) == null) AddComponent(req.required);
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c.gameObjectField = this;
 			components.Add(c);

@@ -24,11 +24,10 @@ namespace UnityEngine
 		Mouse0 = 323, Mouse1, Mouse2,
 	}
 
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum TouchPhase { Began, Moved, Ended, Canceled }
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public TouchPhase phase { get; set; }
 	}
@@ -48,7 +47,6 @@ namespace UnityEngine
 		static HashSet<KeyCode> previous = new HashSet<KeyCode>();
 		static Touch[] currentTouches = new Touch[0];
 		static Vector3 mousePos;
-		static int nextFinger;
 
 		internal static void ResetState()
 		{
@@ -57,7 +55,6 @@ namespace UnityEngine
 			previous = new HashSet<KeyCode>();
 			currentTouches = new Touch[0];
 			mousePos = Vector3.zero;
-			nextFinger = 0;
 		}
 
 		internal static int PendingFrames { get { return queued.Count; } }
@@ -71,12 +68,11 @@ namespace UnityEngine
 
 		internal static void QueueTouch(Vector2 pos)
 		{
-			int finger = nextFinger++ % 10;
 			InputFrame down = new InputFrame { mouseHeld = true, mousePos = pos };
 			down.keys.Add(KeyCode.Mouse0);
-			down.touches.Add(new Touch { fingerId = finger, position = pos, phase = TouchPhase.Began });
+			down.touches.Add(new Touch { position = pos, phase = TouchPhase.Began });
 			InputFrame up = new InputFrame { mouseHeld = false, mousePos = pos };
-			up.touches.Add(new Touch { fingerId = finger, position = pos, phase = TouchPhase.Ended });
+			up.touches.Add(new Touch { position = pos, phase = TouchPhase.Ended });
 			queued.Enqueue(down);
 			queued.Enqueue(up);
 		}
@@ -94,9 +90,7 @@ namespace UnityEngine
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return held.Contains(key) && !previous.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return !held.Contains(key) && previous.Contains(key); }
-		public static bool GetKey(string name) { return GetKey(KeyFromName(name)); }
 		public static bool GetKeyDown(string name) { return GetKeyDown(KeyFromName(name)); }
-		public static bool GetKeyUp(string name) { return GetKeyUp(KeyFromName(name)); }
 
 		/// <summary>A key by the engine's key names: "a", "1", "`", "space", "left alt", "[1]", "f1", or a KeyCode name.</summary>
 		public static KeyCode KeyFromName(string name)
@@ -140,6 +134,5 @@ namespace UnityEngine
 
 		public static int touchCount { get { return currentTouches.Length; } }
 		public static Touch GetTouch(int index) { return currentTouches[index]; }
-		public static Touch[] touches { get { return (Touch[])currentTouches.Clone(); } }
 	}
 }

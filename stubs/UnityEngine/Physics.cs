@@ -8,31 +8,28 @@ namespace UnityEngine
 {
 	public class Collider : Component
 	{
-		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
 		public Rigidbody attachedRigidbody { get { return GetComponent<Rigidbody>(); } }
-		/// <summary>World bounds (a box from center/size and the transform; rotation ignored).</summary>
+		/// <summary>World bounds (a box from the size and the transform; rotation ignored).</summary>
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
-		internal bool Live { get { return enabled && !isDestroyed && gameObjectField.activeInHierarchy; } }
+		internal bool Live { get { return !isDestroyed && gameObjectField.activeInHierarchy; } }
 	}
 
 	public class BoxCollider : Collider
 	{
-		public Vector3 center { get; set; } = Vector3.zero;
 		public Vector3 size { get; set; } = Vector3.one;
 		public override Bounds bounds
 		{
 			get
 			{
 				Vector3 s = transform.lossyScale;
-				return new Bounds(transform.TransformPoint(center), Vector3.Scale(size, new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z))));
+				return new Bounds(transform.TransformPoint(Vector3.zero), Vector3.Scale(size, new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z))));
 			}
 		}
 	}
 
 	public class SphereCollider : Collider
 	{
-		public Vector3 center { get; set; } = Vector3.zero;
 		public float radius { get; set; } = 0.5f;
 		public override Bounds bounds
 		{
@@ -40,7 +37,7 @@ namespace UnityEngine
 			{
 				Vector3 s = transform.lossyScale;
 				float r = radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-				return new Bounds(transform.TransformPoint(center), new Vector3(r, r, r) * 2f);
+				return new Bounds(transform.TransformPoint(Vector3.zero), new Vector3(r, r, r) * 2f);
 			}
 		}
 	}
@@ -50,16 +47,12 @@ namespace UnityEngine
 	{
 		public Vector3 velocity { get; set; }
 		public float drag { get; set; }
-		public bool useGravity { get; set; } = true;
-		public bool isKinematic { get; set; }
 		[NonSerialized] internal HashSet<Collider> touching = new HashSet<Collider>();
 	}
 
 	public class Collision
 	{
 		public Collider collider { get; internal set; }
-		public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
-		public Vector3 relativeVelocity { get; internal set; }
 	}
 
 	public struct Ray
@@ -78,7 +71,6 @@ namespace UnityEngine
 			hitCollider = collider; this.point = point; this.distance = distance;
 		}
 		public Collider collider { get { return hitCollider; } }
-		public Transform transform { get { return hitCollider != null ? hitCollider.transform : null; } }
 		public Vector3 point { get; set; }
 		public float distance { get; set; }
 	}
@@ -120,14 +112,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		/// <summary>The first hit along the ray.</summary>
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{
-			RaycastHit[] all = SphereCastAll(ray.origin, 0f, ray.direction, maxDistance, layerMask);
-			hitInfo = all.Length > 0 ? all[0] : new RaycastHit();
-			return all.Length > 0;
-		}
-
 		/// <summary>Every hit along the ray, nearest first.</summary>
 		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
@@ -150,7 +134,7 @@ namespace UnityEngine
 			return hits.ToArray();
 		}
 
-		/// <summary>Moves the non-kinematic bodies one frame: gravity, drag, landing on the top of other colliders.</summary>
+		/// <summary>Moves the bodies one frame: gravity, drag, landing on the top of other colliders.</summary>
 		internal static void StepBodies(float dt)
 		{
 			if (dt <= 0) return;
@@ -160,9 +144,9 @@ namespace UnityEngine
 			foreach (Object o in bodies)
 			{
 				Rigidbody rb = (Rigidbody)o;
-				if (rb.isKinematic || rb.isDestroyed) continue;
+				if (rb.isDestroyed) continue;
 				Vector3 v = rb.velocity;
-				if (rb.useGravity) v += gravity * dt;
+				v += gravity * dt;
 				v *= 1f / (1f + rb.drag * dt);
 				Collider own = rb.GetComponent<Collider>();
 				Bounds before = own != null ? own.bounds : new Bounds(rb.transform.position, Vector3.zero);
@@ -175,7 +159,7 @@ namespace UnityEngine
 				{
 					if (other.gameObject == rb.gameObject || other.isTrigger || !other.Live) continue;
 					Rigidbody otherBody = other.attachedRigidbody;
-					if (otherBody != null && !otherBody.isKinematic) continue;
+					if (otherBody != null) continue;
 					Bounds ob = other.bounds;
 					bool overlapXZ = after.max.x >= ob.min.x && after.min.x <= ob.max.x && after.max.z >= ob.min.z && after.min.z <= ob.max.z;
 					if (!overlapXZ) continue;
@@ -190,8 +174,8 @@ namespace UnityEngine
 					now.Add(other);
 					if (!rb.touching.Contains(other))
 					{
-						Engine.SendCollision(rb.gameObject, new Collision { collider = other, relativeVelocity = rel });
-						Engine.SendCollision(other.gameObject, new Collision { collider = own, relativeVelocity = -rel });
+						Engine.SendCollision(rb.gameObject, new Collision { collider = other });
+						Engine.SendCollision(other.gameObject, new Collision { collider = own });
 					}
 				}
 				rb.touching = now;

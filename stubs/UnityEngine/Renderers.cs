@@ -5,12 +5,6 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		public bool enabled { get; set; } = true;
-		Material materialField;
-		public Material material
-		{
-			get { if (materialField == null) materialField = new Material { name = name }; return materialField; }
-			set { materialField = value; }
-		}
 	}
 
 	public class SpriteRenderer : Renderer
@@ -23,7 +17,6 @@ namespace UnityEngine
 	public class TextMesh : Component
 	{
 		public string text { get; set; } = "";
-		public Color color { get; set; } = Color.white;
 	}
 
 	/// <summary>Plays nothing: Play/Stop only set isPlaying.</summary>
@@ -38,13 +31,11 @@ namespace UnityEngine
 		public void Stop() { isPlaying = false; }
 	}
 
-	/// <summary>Emits nothing: Play/Stop only set isPlaying.</summary>
+	/// <summary>Emits nothing.</summary>
 	public class ParticleSystem : Component
 	{
-		public bool isPlaying { get; private set; }
-		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
-		public void Clear() { }
+		public void Play() { }
+		public void Stop() { }
 		public void Emit(int count) { }
 	}
 }

@@ -1,12 +1,11 @@
 // Part of the engine stand-in: a plain replacement for the Unity engine (no rendering).
 // Transform and RectTransform: the hierarchy and plain position/rotation/scale maths.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		[NonSerialized] internal Transform parentField;
 		[NonSerialized] internal readonly List<Transform> children = new List<Transform>();
@@ -29,8 +28,6 @@ namespace UnityEngine
 			get { return parentField; }
 			set { SetParent(value, true); }
 		}
-
-		public void SetParent(Transform p) { SetParent(p, true); }
 
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
@@ -62,23 +59,6 @@ namespace UnityEngine
 
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index) { return children[index]; }
-		public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
-
-		/// <summary>A child by name, or by path "a/b" below this (inactive children too).</summary>
-		public Transform Find(string n)
-		{
-			Transform cur = this;
-			foreach (string part in n.Split('/'))
-			{
-				if (part.Length == 0) continue;
-				Transform next = null;
-				foreach (Transform ch in cur.children)
-					if (!ch.isDestroyed && ch.gameObjectField.name == part) { next = ch; break; }
-				if (next == null) return null;
-				cur = next;
-			}
-			return cur;
-		}
 
 		public int GetSiblingIndex() { return parentField == null ? 0 : parentField.children.IndexOf(this); }
 		public void SetSiblingIndex(int index)
@@ -108,8 +88,6 @@ namespace UnityEngine
 			get { return parentField == null ? localRotationField : parentField.rotation * localRotationField; }
 			set { localRotationField = parentField == null ? value : Quaternion.Inverse(parentField.rotation) * value; }
 		}
-
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 
 		public Vector3 lossyScale
 		{

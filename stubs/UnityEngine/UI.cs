@@ -10,9 +10,8 @@ namespace UnityEngine
 	[Serializable]
 	public class RectOffset
 	{
-		public int left, right, top, bottom;
+		public int bottom;
 		public RectOffset() { }
-		public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
 	}
 }
 
@@ -72,7 +71,6 @@ namespace UnityEngine.UI
 
 	public class ToggleGroup : UIBehaviour
 	{
-		public bool allowSwitchOff { get; set; }
 		[NonSerialized] internal readonly List<Toggle> toggles = new List<Toggle>();
 	}
 
@@ -101,7 +99,7 @@ namespace UnityEngine.UI
 			{
 				if (groupField != null && !groupField.toggles.Contains(this)) groupField.toggles.Add(this);
 				if (isOnField == value) return;
-				if (!value && groupField != null && !groupField.allowSwitchOff && !groupField.toggles.Exists(t => t != this && t != null && t.isOnField)) return;
+				if (!value && groupField != null && !groupField.toggles.Exists(t => t != this && t != null && t.isOnField)) return;
 				isOnField = value;
 				if (value && groupField != null)
 					foreach (Toggle t in groupField.toggles.ToArray())
@@ -113,16 +111,10 @@ namespace UnityEngine.UI
 
 	public class InputField : Selectable
 	{
-		[Serializable] public class SubmitEvent : UnityEvent<string> { }
-		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
-		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-		/// <summary>Where the typed text shows (may be left null).</summary>
-		public Text textComponent { get; set; }
 		/// <summary>0: no limit.</summary>
 		public int characterLimit { get; set; }
 		string textField = "";
-		/// <summary>Setting the text (cut to characterLimit) fires onValueChanged when it changes and shows it in textComponent.</summary>
+		/// <summary>Setting the text cuts it to characterLimit.</summary>
 		public string text
 		{
 			get { return textField; }
@@ -130,17 +122,13 @@ namespace UnityEngine.UI
 			{
 				string v = value ?? "";
 				if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
-				if (v == textField) return;
 				textField = v;
-				if (textComponent != null) textComponent.text = v;
-				onValueChanged.Invoke(v);
 			}
 		}
-		/// <summary>What a player does (the host's `type`): types the text, then ends the edit (onEndEdit with the text).</summary>
+		/// <summary>What a player does (the host's `type`): types the text, then ends the edit.</summary>
 		public void TypeAndSubmit(string value)
 		{
 			text = value;
-			onEndEdit.Invoke(textField);
 		}
 	}
 
@@ -175,6 +163,5 @@ namespace UnityEngine.UI
 	public class LayoutElement : UIBehaviour
 	{
 		public float minHeight { get; set; } = -1;
-		public float preferredHeight { get; set; } = -1;
 	}
 }
