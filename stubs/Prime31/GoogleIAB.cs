@@ -1,12 +1,10 @@
 // Stand-in for Prime31's Google Play In-App Billing plug-in (namespace Prime31: GoogleIAB,
 // GoogleIABManager's events, GooglePurchase, GoogleSkuInfo). Billing is not rebuilt: init reports
 // billing supported, inventory answers with the requested products and no owned purchases, and
-// every purchase fails as not paid. Only a test may set payPurchasesForTests, which makes a
-// purchase complete (awaiting verification, then succeeded) as a paid one. Events are raised on
-// the engine stand-in's frame loop, as the plug-in's messages arrive.
+// every purchase fails as not paid, so nothing is owned to consume. Events are raised on the
+// engine stand-in's frame loop, as the plug-in's messages arrive.
 using System;
 using System.Collections.Generic;
-using Newtonsoft.Json.Linq;
 
 namespace Prime31
 {
@@ -49,10 +47,7 @@ namespace Prime31
 
 		internal static void RaiseBillingSupported() { Raise(() => billingSupportedEvent?.Invoke()); }
 		internal static void RaiseQueryInventorySucceeded(List<GooglePurchase> purchases, List<GoogleSkuInfo> products) { Raise(() => queryInventorySucceededEvent?.Invoke(purchases, products)); }
-		internal static void RaisePurchaseCompleteAwaitingVerification(string purchaseData, string signature) { Raise(() => purchaseCompleteAwaitingVerificationEvent?.Invoke(purchaseData, signature)); }
-		internal static void RaisePurchaseSucceeded(GooglePurchase purchase) { Raise(() => purchaseSucceededEvent?.Invoke(purchase)); }
 		internal static void RaisePurchaseFailed(string error, int code) { Raise(() => purchaseFailedEvent?.Invoke(error, code)); }
-		internal static void RaiseConsumePurchaseSucceeded(GooglePurchase purchase) { Raise(() => consumePurchaseSucceededEvent?.Invoke(purchase)); }
 		internal static void RaiseConsumePurchaseFailed(string error) { Raise(() => consumePurchaseFailedEvent?.Invoke(error)); }
 
 		static void Raise(Action raise)
@@ -65,12 +60,6 @@ namespace Prime31
 	{
 		/// <summary>The billing result code of a purchase that was not paid (user cancelled).</summary>
 		const int PURCHASE_NOT_PAID_CODE = 1;
-
-		/// <summary>Set only by a test's own call: purchases then complete as paid.</summary>
-		public static bool payPurchasesForTests;
-
-		static readonly Dictionary<string, GooglePurchase> ownedPurchases = new Dictionary<string, GooglePurchase>();
-		static int orderCount;
 
 		public static void init(string publicKey)
 		{
@@ -91,43 +80,17 @@ namespace Prime31
 					products.Add(new GoogleSkuInfo { productId = sku, title = sku, description = sku, price = "", priceCurrencyCode = "USD" }); // no store price: the game shows its own
 				}
 			}
-			GoogleIABManager.RaiseQueryInventorySucceeded(new List<GooglePurchase>(ownedPurchases.Values), products);
+			GoogleIABManager.RaiseQueryInventorySucceeded(new List<GooglePurchase>(), products);
 		}
 
 		public static void purchaseProduct(string sku, string developerPayload)
 		{
-			if (!payPurchasesForTests)
-			{
-				GoogleIABManager.RaisePurchaseFailed("Purchase not paid: billing is not available here", PURCHASE_NOT_PAID_CODE);
-				return;
-			}
-			orderCount++;
-			GooglePurchase purchase = new GooglePurchase { orderId = "GPA.TEST-" + orderCount, productId = sku };
-			ownedPurchases[sku] = purchase;
-			string purchaseData = new JObject
-			{
-				{ "orderId", purchase.orderId },
-				{ "productId", sku },
-				{ "purchaseTime", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() },
-				{ "purchaseState", 0 },
-				{ "developerPayload", developerPayload ?? string.Empty },
-			}.ToString(Newtonsoft.Json.Formatting.None);
-			GoogleIABManager.RaisePurchaseCompleteAwaitingVerification(purchaseData, "TEST_SIGNATURE");
-			GoogleIABManager.RaisePurchaseSucceeded(purchase);
+			GoogleIABManager.RaisePurchaseFailed("Purchase not paid: billing is not available here", PURCHASE_NOT_PAID_CODE);
 		}
 
 		public static void consumeProduct(string sku)
 		{
-			GooglePurchase purchase;
-			if (sku != null && ownedPurchases.TryGetValue(sku, out purchase))
-			{
-				ownedPurchases.Remove(sku);
-				GoogleIABManager.RaiseConsumePurchaseSucceeded(purchase);
-			}
-			else
-			{
-				GoogleIABManager.RaiseConsumePurchaseFailed("Item not owned: " + sku);
-			}
+			GoogleIABManager.RaiseConsumePurchaseFailed("Item not owned: " + sku);
 		}
 
 		public static void consumeProducts(string[] skus)
