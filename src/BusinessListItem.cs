@@ -85,6 +85,8 @@ public class BusinessListItem : MonoBehaviour
 		Singleton<BusinessModel>.instance.businessCostChangedDelegate -= BusinessCostChangedHandler;
 		Singleton<GameModel>.instance.UpgradeAmountChangedDelegate -= UpgradeAmountChangedHandler;
 		Singleton<PlayerModel>.instance.SlowMoneyChangedDelegate -= MoneyChangedHandler;
+		Singleton<GameController>.instance.GameLoadedDelegate -= GameLoadedHandler;
+		businessInfo.businessCollectedMoneyDelegate -= BusinessCollectedMoneyHandler;
 	}
 
 	private void OnUpgradeButtonClicked()
@@ -181,15 +183,26 @@ public class BusinessListItem : MonoBehaviour
 		Singleton<BusinessModel>.instance.businessCostChangedDelegate += BusinessCostChangedHandler;
 		Singleton<GameModel>.instance.UpgradeAmountChangedDelegate += UpgradeAmountChangedHandler;
 		Singleton<PlayerModel>.instance.SlowMoneyChangedDelegate += MoneyChangedHandler;
+		Singleton<GameController>.instance.GameLoadedDelegate += GameLoadedHandler;
 		businessID = businessInfo.ID;
 		icon.sprite = Resources.Load<Sprite>("Images/BusinessIcons/" + businessInfo.ID);
 		RefreshCurrentStats();
 		RefreshUpgradeButton();
-		// This subscription is never removed.
-		businessInfo.businessCollectedMoneyDelegate += delegate
-		{
-			UpdateTimeLeftText();
-		};
+		businessInfo.businessCollectedMoneyDelegate += BusinessCollectedMoneyHandler;
+	}
+
+	private void BusinessCollectedMoneyHandler(double amount)
+	{
+		UpdateTimeLeftText();
+	}
+
+	/// <summary>
+	/// A prestige or world switch rebuilds the businesses, so the collect handler moves to the new one.
+	/// </summary>
+	private void GameLoadedHandler(bool isNewGame, bool isNewWorld)
+	{
+		businessInfo.businessCollectedMoneyDelegate -= BusinessCollectedMoneyHandler;
+		businessInfo.businessCollectedMoneyDelegate += BusinessCollectedMoneyHandler;
 	}
 
 	private void UpgradeAmountChangedHandler(UpgradeAmount upgradeAmount)
@@ -328,7 +341,8 @@ public class BusinessListItem : MonoBehaviour
 	{
 		notificationGO.SetActive(value: true);
 		notificationText.text = text;
-		// Repeated calls schedule more hides, so an earlier timer can hide a newer message early.
+		// A pending hide is replaced, so each message shows for the full 3 seconds.
+		CancelInvoke("HideNotificationGOSoon");
 		Invoke("HideNotificationGOSoon", 3f);
 	}
 

@@ -284,8 +284,8 @@ public class CountryModel : Singleton<CountryModel>, ISavableGlobal {
             if (GameModel.isTestMode) {
                 string notificationMsg = "Networth not enough to prestige: " + GHTool.ShowDoubleInShortString(Singleton<PlayerModel>.instance.netWorth) + "/" + GHTool.ShowDoubleInShortString(lastPrestigeNetworth);
                 Singleton<NotificationModel>.instance.ShowNotification(notificationMsg, 5f);
-                return;
             }
+            return;
         }
 
         prestigeWithoutReset = false;
@@ -792,8 +792,8 @@ public class CountryModel : Singleton<CountryModel>, ISavableGlobal {
     }
 
     public double GetMaxPrestigeBonus() {
-        // Returns the largest prestige count among the worlds.
-        return Math.Max(Math.Max((int)prestigeCountSave[0], (int)prestigeCountSave[1]), (int)prestigeCountSave[2]);
+        // Returns the largest prestige bonus among the worlds.
+        return Math.Max(Math.Max((double)prestigeBonusSave[0], (double)prestigeBonusSave[1]), (double)prestigeBonusSave[2]);
     }
 
     public void StartWarCollection(Dictionary<string, object> serverData) {

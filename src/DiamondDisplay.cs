@@ -74,8 +74,9 @@ public class DiamondDisplay : Singleton<DiamondDisplay> {
 
 	public static void Hide(bool forceHide = false) {
 		if (forceHide) {
-			// A forced hide drops every outstanding hold, so delayed releases that fire later only
-			// keep the counter at zero.
+			// A forced hide drops every outstanding hold and cancels their delayed releases, so none
+			// can release a later hold.
+			instance.CancelInvoke("DecrementCounter");
 			instance.counter = 0;
 			GHTool.MoveOut(instance.gameObject, true, false);
 		}

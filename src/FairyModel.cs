@@ -45,7 +45,8 @@ public class FairyModel : Singleton<FairyModel>, ISavableGlobal
 	// ---------------------------
 	void Awake()
 	{		
-		receiveFatCatNotification = true;
+		// A global save loaded before Awake has already initialized the model and set the preference.
+		if(!initialized) receiveFatCatNotification = true;
 		InitializeFairyModel();
 	}
 	

@@ -194,11 +194,10 @@ public class GHTime : Singleton<GHTime>, ISavableGlobal
     private void SyncServerTime()
     {
         // Outside a forced sync, the request is skipped unless the last sync is more than
-        // minutesToSyncServerTime away from the corrected clock in either direction.
+        // minutesToSyncServerTime away from the corrected clock in either direction. A forced
+        // sync stays forced until one succeeds, so a failed or slow one is sent again.
         if (needToForceSyncServerTime || Mathf.Abs((float)(lastSyncedTime - currentTimeUTC).TotalMinutes) > ServerVarsModel.minutesToSyncServerTime)
         {
-			needToForceSyncServerTime = false;
-			
             isTimeSynced = false;
             // Records the request start, used for the round-trip check and the half-trip
             // correction.
@@ -219,6 +218,7 @@ public class GHTime : Singleton<GHTime>, ISavableGlobal
                         else
                         {
                             isTimeSynced = true;
+                            needToForceSyncServerTime = false;
                             //the request started at syncStartTime (0%), this serverTime response arrives at 100%
                             //this method here is round trip, so we need to assume the actual time at ground (t0 of now) is about 50% duration
                             //due to this reason we need to add half of deltaTime back for better result

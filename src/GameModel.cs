@@ -234,11 +234,9 @@ public class GameModel : Singleton<GameModel>, ISavableGlobal
 	{
 		bool isDone = false;
 
-		if (socialMediaBonuses.Contains(adID))
+		// The list holds a done flag (1) at each ad ID's position.
+		if (adID < socialMediaBonuses.Count)
 		{
-
-			// The same adID is used both as a value to search for and as a list index, so the
-			// entry read is the one at position adID, not the one that matched.
 			if (socialMediaBonuses[adID] == 1)
 				isDone = true;
 		}

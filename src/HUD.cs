@@ -103,9 +103,8 @@ public class HUD :  Singleton<HUD> {
 	}
 
 	/// <summary>
-	/// Below 1000 the whole-dollar amount is shown; from 1000 up the short form is used and the
-	/// icon moves further left to fit the wider text. Between 100 and 999 the icon keeps whatever
-	/// position it had before.
+	/// Below 1000 the whole-dollar amount is shown, the icon 12 further left for each digit; from
+	/// 1000 up the short form is used and the icon moves further left to fit the wider text.
 	/// </summary>
 	private void RefreshMoneyText() {
 		if(PlayerModel.instance.money < 1000) {
@@ -115,6 +114,9 @@ public class HUD :  Singleton<HUD> {
 			}
 			else if(PlayerModel.instance.money < 100) {
 				moneyIconRectTransform.anchoredPosition = new Vector2(-112, moneyIconRectTransform.anchoredPosition.y);
+			}
+			else {
+				moneyIconRectTransform.anchoredPosition = new Vector2(-124, moneyIconRectTransform.anchoredPosition.y);
 			}
 		}
 		else {

@@ -331,9 +331,9 @@ public class IAPModel : Singleton<IAPModel>, ISavableGlobal
 
     public void RefreshDiamondReceivedNetworth()
     {
-        // This stores the unclaimed difference, not the cap. For example, a cap of 60 with 40
-        // received sets the total to 20, which lowers the received total.
-        diamondReceivedNetworth = GetNewTitleDiamond();
+        // Adds the unclaimed difference, so the received total reaches the cap. For example, a cap
+        // of 60 with 40 received sets the total to 60.
+        diamondReceivedNetworth = diamondReceivedNetworth + GetNewTitleDiamond();
     }
 
     public int GetMaxNetworthDiamond(double networth)

@@ -77,7 +77,7 @@ public class InfoDocsUpdater {
         {
             new BestHTTP.HTTPRequest(new Uri(url), (origRequest, response) =>
             {
-                if (response.IsSuccess)
+                if (response != null && response.IsSuccess)
                 {
                     var localPath = string.Format(infoDocPathFormat, encryptedName);
                     var encryptedJson = GHEncryption.SimpleEncrypt(response.DataAsText);

@@ -39,9 +39,9 @@ public class InstanceController : MonoBehaviour
 		{
 			foundInstance = instance.allInstances[instanceType];
 		}
-		// A missing or null entry falls back to a scene search. Its result is cached even when
-		// nothing is found.
-		if (foundInstance == null)
+		// A missing, null or destroyed entry falls back to a scene search. Its result is cached
+		// even when nothing is found.
+		if ((foundInstance as UnityEngine.Object) == null)
 		{
 			foundInstance = FindObjectOfType(instanceType);
 			instance.allInstances[instanceType] = foundInstance;

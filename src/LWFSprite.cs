@@ -38,6 +38,10 @@ public class LWFSprite<T> : LWFObject where T: IConvertible, IFormattable, IComp
     /// process.
     /// </summary>
     protected static HashSet<string> allLoadedFlags = new HashSet<string>();
+    /// <summary>
+    /// Flags files with an "ADDITIONALCOLORS" row.
+    /// </summary>
+    protected static HashSet<string> additionalColorFlags = new HashSet<string>();
 
     protected int startFrame, endFrame;
     protected float playSpeed = 1f;
@@ -144,6 +148,7 @@ public class LWFSprite<T> : LWFObject where T: IConvertible, IFormattable, IComp
                         moveTo = endFrame;
                     }
                     lwf.rootMovie.GotoFrame(moveTo);
+                    lwf.rootMovie.Stop();
                     // A held frame fires none of the clip's events.
                     currentAnimationClip.eventQueue.Clear();
                 }
@@ -298,6 +303,10 @@ public class LWFSprite<T> : LWFObject where T: IConvertible, IFormattable, IComp
         }
         if (allLoadedFlags.Contains(filepath))
         {
+            if (additionalColorFlags.Contains(filepath))
+            {
+                useAdditionalColor = true;
+            }
             return;
         }
 
@@ -332,6 +341,7 @@ public class LWFSprite<T> : LWFObject where T: IConvertible, IFormattable, IComp
             if (animation == "ADDITIONALCOLORS")
             {
                 useAdditionalColor = true;
+                additionalColorFlags.Add(filepath);
             }
             else
             {
@@ -427,9 +437,9 @@ public class LWFSprite<T> : LWFObject where T: IConvertible, IFormattable, IComp
         LWFAnimationInfo animInfo = GetLWFAnimationInfo(anim);
         if (animInfo != null)
         {
-            frameSkip = false;
-            // frameSkip is reset so a newly played clip starts on this frame even at half frame
-            // rate.
+            frameSkip = halfFrameRate;
+            // At half frame rate frameSkip is set, as in Awake, so Update's flip clears it and a
+            // newly played clip starts on that Update.
             LWFAnimationClip clip = new LWFAnimationClip(animInfo, animType, playValue, animInfo.eventList);
             PlayClip(clip);
         }
@@ -623,6 +633,8 @@ public class LWFSprite<T> : LWFObject where T: IConvertible, IFormattable, IComp
         // with a separator.
         string filePath = animationTextureFolder + "TrackFlags";
         TextAsset binary = (TextAsset)Resources.Load(filePath, typeof(TextAsset));
+        trackedItemPositions = new Dictionary<int, Vector3>();
+        trackedItemRotations = new Dictionary<int, Vector3>();
         if (binary == null)
         {
             Debug.LogError("Can't load LWF track flags");
@@ -631,8 +643,6 @@ public class LWFSprite<T> : LWFObject where T: IConvertible, IFormattable, IComp
 
         string textStr = binary.text;
         string[] rows = textStr.Split('\n');
-        trackedItemPositions = new Dictionary<int, Vector3>();
-        trackedItemRotations = new Dictionary<int, Vector3>();
         for (int i = 0; i < rows.Length; i++)
         {
             if (rows[i].Trim() == string.Empty)

@@ -20,7 +20,7 @@ public class LocalizationModel : Singleton<LocalizationModel>, ISavableGlobal
         ParseLocalizationInfoDoc();
     }
 
-    void Deestroy()
+    void OnDestroy()
     {
         GameController.instance.InfoDocUpdatedDelegate -= InfoDocUpdatedHandler;
     }

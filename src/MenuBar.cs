@@ -179,13 +179,13 @@ public class MenuBar : MonoBehaviour
     }
 
     /// <summary>
-    /// Creates the business and unlockable items only on the first call; later calls just
-    /// re-initialize the businesses. The six IAP items and the notification coroutine are added on
-    /// every call.
+    /// Creates the business, unlockable and six IAP items and starts the notification coroutine
+    /// only on the first call; later calls just re-initialize the businesses.
     /// </summary>
     public void PopulateScrollList()
     {
         int businessCount = Singleton<BusinessModel>.instance.GetBusinessCount();
+        bool isFirstCall = this.allBusinessListItems == null;
         if (this.allBusinessListItems == null)
         {
             this.allBusinessListItems = new List<BusinessListItem>();
@@ -216,14 +216,17 @@ public class MenuBar : MonoBehaviour
             }
         }
         this.techPanel.GetComponent<TechCardPanel>().InitTechCardPanel();
-        for (int m = 0; m < 6; m++)
+        if (isFirstCall)
         {
-            GameObject obj3 = UnityEngine.Object.Instantiate<GameObject>(this.iapListItemPrefab);
-            IAPListItem item2 = obj3.GetComponent<IAPListItem>();
-            item2.Initialize((IAPItem) m);
-            obj3.transform.SetParent(this.perksScrollList, false);
+            for (int m = 0; m < 6; m++)
+            {
+                GameObject obj3 = UnityEngine.Object.Instantiate<GameObject>(this.iapListItemPrefab);
+                IAPListItem item2 = obj3.GetComponent<IAPListItem>();
+                item2.Initialize((IAPItem) m);
+                obj3.transform.SetParent(this.perksScrollList, false);
+            }
+            base.StartCoroutine("CheckForNotifications");
         }
-        base.StartCoroutine("CheckForNotifications");
     }
 
     public void RefreshAllUnlockables()

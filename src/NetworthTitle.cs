@@ -11,8 +11,8 @@ public class NetworthTitle : MonoBehaviour
 
     /// <summary>
     /// The bar fill shows progress inside the current power of ten. The fill is networth minus
-    /// 10^index, divided by 10^(index+1). For index 3 and a networth of 5500, the fill is
-    /// 4500/10000 = 0.45. At the top title the bar is always full.
+    /// 10^index, divided by 10^(index+1) minus 10^index. For index 3 and a networth of 5500, the
+    /// fill is 4500/9000 = 0.5. At the top title the bar is always full.
     /// </summary>
     private void CalculateNetworth(bool isInit)
     {

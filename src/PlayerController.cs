@@ -175,7 +175,7 @@ public class PlayerController : Singleton<PlayerController>
 	void TapButtonHandler(int touchIndex, TouchType type, Vector3 position)
 	{
 		//  Catch rapid taps here
-		if (tapsSinceLastCheck > tapsAllowedPerInterval)
+		if (tapsSinceLastCheck >= tapsAllowedPerInterval)
 		{
 			return;
 		}

@@ -197,6 +197,8 @@ public class PlayerListItem : MonoBehaviour
             upgradeLocalizedText.SetStringID("TRANSFORM");
             upgradeLocalizedText.SetPostfix(string.Empty);
             upgradeButtonImage.sprite = buttonSpriteGolden;
+            // The transform costs nothing, so a disabled state left by the last cost check is lifted.
+            enabled = true;
         }
         else
         {

@@ -340,7 +340,8 @@ public class PlayerModel : Singleton<PlayerModel>, ISavableLocal
 			int deltaLevel = BoundToTransformLevel(numLevels);
 			double amountNeeded = GetUpgradeCost(deltaLevel);
 			
-			if (CheckEnoughMoney(amountNeeded))
+			// At or past the level before the transform there is nothing left to buy.
+			if (deltaLevel > 0 && CheckEnoughMoney(amountNeeded))
 			{
 				SpendMoney(amountNeeded);
 				

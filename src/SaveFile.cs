@@ -71,7 +71,7 @@ public class SaveFile {
 		// invalidated save starts.
 		if(saveString != null && saveString.Length > 0) {
 			fsData serializedData = fsJsonParser.Parse(saveString);
-			// Any warning throws here, and Load catches it and returns false.
+			// Any warning throws here; Load catches it, loads every savable empty and returns false.
 			serializer.TryDeserialize(serializedData, ref saveDict).AssertSuccessWithoutWarnings();
 			saveDict.isEmpty = false;
 		} 
@@ -98,6 +98,9 @@ public class SaveFile {
 			Debug.LogError("LoadSaveString failed!");
 			Debug.LogError(e.ToString() + ": " + e.Message);
 			result = false;
+			// Every savable then loads empty, as from a save whose hash check failed.
+			InvalidateSave();
+			LoadSaveString(iSavableType);
 		}
 		return result;
 	}

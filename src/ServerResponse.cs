@@ -40,7 +40,9 @@ public class ServerResponse
     {
         bool val = defaultVal;
         if (data != null && data.ContainsKey(key)) {
-            bool.TryParse(data[key] + string.Empty, out val);
+            if (!bool.TryParse(data[key] + string.Empty, out val)) {
+                val = defaultVal;
+            }
         }
 
         return val;
@@ -170,7 +172,7 @@ public class ServerResponse
     }
 
     public bool ContainsKey(string key) {
-        return data.ContainsKey(key);
+        return data != null && data.ContainsKey(key);
     }
 
     public static ServerResponse Parse(string url, HTTPResponse response, System.Object sender = null)
@@ -185,7 +187,8 @@ public class ServerResponse
 
         ServerResponse serverResponse = new ServerResponse(url, data, sender);
 
-        if (response == null || !response.IsSuccess) {
+        // A body that doesn't decode to an object leaves data null and fails the response.
+        if (response == null || !response.IsSuccess || data == null) {
             serverResponse.IsSuccess = false;
             if (response == null) {
                 serverResponse.ErrorCode = "Unknown";

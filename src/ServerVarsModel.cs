@@ -146,7 +146,7 @@ public class ServerVarsModel : Singleton<ServerVarsModel>
 		GameController.instance.InfoDocUpdatedDelegate += InfoDocUpdatedHandler;
 		LoadServerVarsFromInfoDoc ();
 	}
-	void Deestroy()
+	void OnDestroy()
 	{
 		GameController.instance.InfoDocUpdatedDelegate -= InfoDocUpdatedHandler;
 	}

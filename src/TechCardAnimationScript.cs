@@ -283,9 +283,10 @@ public class TechCardAnimationScript : MonoBehaviour {
 			
 			this.cardIconSprite.sprite = cardIconSprite;
 			
-			// Alpha is reset first because the same object may show a locked card before an
-			// unlocked one; the locked strip is not hidden again here.
+			// Alpha and the locked strip are reset first because the same object may show a locked
+			// card before an unlocked one.
 			this.cardIconSprite.color = new Color(1,1,1,1);
+			LockedStripGO.SetActive(false);
 			
 			if (ti.level == 0) {
 				this.cardIconSprite.color = new Color(1,1,1,0.3f);

@@ -66,7 +66,10 @@ public class TechCardItemScript : MonoBehaviour {
 	private void PlayAnimation() {
 		isAnimationDone = false;
 		
-		// Every call creates another highlight; only the latest is tracked and removed.
+		// Every call replaces the highlight; only the latest is tracked and removed.
+		if (highlightGO != null) {
+			Destroy(highlightGO);
+		}
 		highlightGO = (GameObject) GameObject.Instantiate(highlightPrefab);
 		highlightGO.transform.SetParent(transform, false);
 		highlightGO.GetComponent<RectTransform>().anchoredPosition = new Vector3(0, 0, 0);

@@ -415,12 +415,13 @@ public class TechCardPanel : MonoBehaviour
 			this.allTechCardItems[ iTechInfo.techID ].gameObject.SetActive( true );
 			
 			// Uses the model's received count, which must already include this card, or the
-			// padding will be one card behind.
+			// padding will be one card behind. As when populating, no blanks once every golden card
+			// is received.
 			int goldenCardCountLastRow = Singleton<TechModel>.instance.goldenTechCardReceivedCount % CARDS_PER_ROW;
 			
 			for( int i = 0; i < CARDS_PER_ROW; i++ )
 			{
-				if( goldenCardCountLastRow == 0 )
+				if( goldenCardCountLastRow == 0 || Singleton<TechModel>.instance.goldenTechCardReceivedCount >= Singleton<TechModel>.instance.totalGoldenTechCardCount )
 				{
 					this.allTechCardBlankItems[i].gameObject.SetActive( false );
 				}

@@ -37,7 +37,7 @@ public class TutorialFingerScript : MonoBehaviour {
 		if (this.toggleOnSinGO != null)
 		{
 			// The extra object shows only while the rotation is held at the cap.
-			this.toggleOnSinGO.SetActive(sin > this.toggleValue);
+			this.toggleOnSinGO.SetActive((sin + 1)/2 > this.toggleValue);
 		}
 	}
 	

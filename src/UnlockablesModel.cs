@@ -92,8 +92,11 @@ public class UnlockablesModel : Singleton<UnlockablesModel>, ISavableLocal
                 amount = 1f;
             }
 
-            string name = "Default";
-            infoDoc.TryGetCell<string>(rowIndex, "Name", out name, requireNoDefaultArg : true);
+            string name;
+            if (!infoDoc.TryGetCell<string>(rowIndex, "Name", out name, requireNoDefaultArg : true))
+            {
+                name = "Default";
+            }
 
             UnlockableInfo unlockableInfo = new UnlockableInfo();
             unlockableInfo.InitInfo(tempID, unlockableType, cost, itemID, amount, name);

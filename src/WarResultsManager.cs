@@ -124,10 +124,11 @@ public partial class WarResultsManager : MonoBehaviour
 				}
 
 				// currentCountry starts at the last list index, and the loop counts down from
-				// there. Example: 5 codes gives numCountries 4 and a multiplier of 0.25.
+				// there. Example: 5 codes gives numCountries 4 and a multiplier of 0.25; a single code
+				// gives a multiplier of 1.
 				numCountries = countryOrder.Count - 1;
 				currentCountry = numCountries;
-				numCountryMultiplier = 1f/numCountries;
+				numCountryMultiplier = 1f/Mathf.Max(numCountries, 1);
 			}
 		}
 		else
@@ -146,7 +147,7 @@ public partial class WarResultsManager : MonoBehaviour
 		newsReport.PlayAnimation(WarNewsAnimations.Enter, LWFAnimationClipType.PlayOnce);
 		newsScreen.PlayAnimation(WarNewsAnimations.Enter, LWFAnimationClipType.PlayOnce);
 
-		StartCoroutine (DelayWarSound ());
+		StartCoroutine ("DelayWarSound");
 
 		// Chooses distinct screen clip numbers from 1..numScreenAnim in random order.
 		int randomScreenAnim = numScreenAnimPlay;
@@ -333,6 +334,7 @@ public partial class WarResultsManager : MonoBehaviour
 		if(!showingWar)
 		{
 			newsReport.PlayAnimation(WarNewsAnimations.AnimWarResult, LWFAnimationClipType.PlayOnce);
+			StopCoroutine("DelayWarSound");
 			if(newsSound != null)
 			{
 				newsSound.Stop();

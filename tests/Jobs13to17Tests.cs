@@ -136,6 +136,10 @@ public class Jobs13to17Tests : IDisposable
 		OpenPrestigePanel(g);
 		Assert.Equal("Top 1%", Shown(g, "PrestigePanel(Clone)/percentileText"));
 		Run(g, "click PrestigePanel(Clone)/bigCloseButton");
+		// the new world's business row counts down again after a collect
+		PlayerModel.instance.AddMoney(5);
+		Run(g, "click BusinessTab|wait 1|click BusinessRow(Clone)/upgradeButton|wait 6|click BusinessRow(Clone)/infoButton|wait 0.2");
+		Assert.Equal("00:00:00", Shown(g, "BusinessRow(Clone)/timerBarText"));
 
 		TestPanel(g, "button1", 6);
 		TestPanel(g, "button2", 1);
@@ -246,11 +250,14 @@ public class Jobs13to17Tests : IDisposable
 				C.SetWarEndsAt(DateTime.MaxValue);
 				Assert.Equal(DateTime.Parse(at[1]), C.nextWarEndTime);
 				Assert.False(C.needToShowWarResults, utc);
-				C.lastWarViewed = now.AddDays(-8);
-				C.SetWarEndsAt(DateTime.MaxValue);
-				Assert.True(C.needToShowWarResults, utc);
 				C.lastWarViewed = now;
 				C.SetWarEndsAt(now.AddMinutes(-10));
+				Assert.True(C.needToShowWarResults, utc);
+				C.lastWarViewed = now.AddMinutes(-1);
+				C.SetWarEndsAt(DateTime.MaxValue);
+				Assert.False(C.needToShowWarResults, utc);
+				C.lastWarViewed = now.AddDays(-8);
+				C.SetWarEndsAt(DateTime.MaxValue);
 				Assert.True(C.needToShowWarResults, utc);
 			}
 		}

@@ -81,11 +81,13 @@ public class Jobs1to6Tests
 		Assert.Equal("Lv. 2", Shown(g, "PlayerListItem/levelText"));
 		Assert.Equal("$2 / Tap", Shown(g, "PlayerListItem/profitText"));
 		Assert.Equal(25 - 20 * 1.043, P.money, 1e-4);
-		P.AddMoney(1e100);
+		// just the money for every level up to the transform: none is left for the next cost check
+		P.AddMoney(P.GetUpgradeCost(4997));
 		for (int i = 0; i < 3; i++) g.Run("click UpgradeToggle");
 		g.Run("wait 1");
 		g.Run("click PlayerListItem/upgradeButton");
 		Assert.Equal("Lv. 4999", Shown(g, "PlayerListItem/levelText"));
+		Assert.Equal(0, P.money);
 		Assert.Equal("TRANSFORM", Shown(g, "PlayerListItem/upgradeButton/label"));
 		g.Run("click PlayerListItem/upgradeButton");
 		Assert.Equal("Lv. 5000", Shown(g, "PlayerListItem/levelText"));
@@ -163,6 +165,11 @@ public class Jobs1to6Tests
 		P.Upgrade(UpgradeAmount.UpgradeMax);
 		Assert.Equal(4999, (int)P.level);
 		Assert.Equal(0, P.GetUpgradeCost(10));
+		// once transformed there is no level left to buy, nor money to get back
+		P.TransformPlayer();
+		double money = P.money;
+		P.Upgrade(1);
+		Assert.Equal((5000, money), ((int)P.level, (double)P.money));
 	}
 
 	[Theory]

@@ -61,6 +61,16 @@ public class Jobs23to26Tests
 		g.Run("wait 121");
 		g = Start(d, true);
 		Assert.Equal(money, Shown(g, "HUD/moneyText"));
+		// an autosave within 3 s of the last write (a pause's) is put off 3 s, not lost
+		g.Run("wait 118");
+		g.Run("pause");
+		g.Run("resume");
+		g.Run("wait 2");
+		Taps(g, 3);
+		money = Shown(g, "HUD/moneyText");
+		g.Run("wait 4");
+		g = Start(d, true);
+		Assert.Equal(money, Shown(g, "HUD/moneyText"));
 		// a second world, unlocked and entered, then quit: the restart is in it
 		g.Run("click testButton");
 		for (int i = 0; i < 42; i++) g.Run("click button1");
@@ -114,7 +124,8 @@ public class Jobs23to26Tests
 		Commands g = Played(d);
 		string id = AccountModel.instance.playerID;
 		Assert.NotNull(id);
-		g.Run("quit");
+		// a pause saves, and keeps the game (its CryptoController) to edit the files with
+		g.Run("pause");
 		string w1 = Path.Combine(d, "World1.adat");
 		byte[] saved = File.ReadAllBytes(w1);
 
@@ -137,6 +148,13 @@ public class Jobs23to26Tests
 		g = Start(d);
 		Assert.Equal(0, B1.level);
 		Assert.Contains(Engine.Logs, l => l.Value.StartsWith("FullSerializerSaveService: Deserialization failed"));
+
+		// a save string (hash good) that doesn't load: the world starts empty and plays
+		File.WriteAllBytes(w1, saved);
+		EditSave(w1, s => "[1]", true);
+		g = Start(d);
+		g.Run("click BusinessTab");
+		Assert.Equal("Lv.0", Shown(g, "BusinessRow(Clone)/levelText"));
 	}
 
 	[Fact]
