@@ -186,7 +186,7 @@ public class MenuBar : MonoBehaviour
     {
         int businessCount = Singleton<BusinessModel>.instance.GetBusinessCount();
         bool isFirstCall = this.allBusinessListItems == null;
-        if (this.allBusinessListItems == null)
+        if (isFirstCall)
         {
             this.allBusinessListItems = new List<BusinessListItem>();
             for (int j = 0; j < businessCount; j++)
